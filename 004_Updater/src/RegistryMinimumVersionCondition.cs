@@ -1,0 +1,41 @@
+using System;
+
+namespace Updater
+{
+    public class RegistryMinimumVersionCondition : ICondition
+    {
+        private string name;
+        private string keyName;
+        private string valueName;
+        private Product.VersionNumber minimumVersion;
+
+        public RegistryMinimumVersionCondition()
+        {
+        }
+
+        public override string Name { get => name; set => name = value; }
+
+        internal override bool CurrentResult
+        {
+            get
+            {
+                object key = RegistryOperations.RetrieveValue(KeyName, ValueName, null);
+                if (key == null)
+                {
+                    // FAIL if we don't know
+                    return false;
+                }
+
+                Version requestedVersion = new Version((string)key);
+
+                // True only when the comparison is negative. Equal versions give false.
+                return (UpdaterCore.CompareVersionNumbers(requestedVersion, MinimumRequiredVersion)
+                        < 0 ? true : false);
+            }
+        }
+
+        public string KeyName { get => keyName; set => keyName = value; }
+        public string ValueName { get => valueName; set => valueName = value; }
+        public Product.VersionNumber MinimumRequiredVersion { get => minimumVersion; set => minimumVersion = value; }
+    }
+}

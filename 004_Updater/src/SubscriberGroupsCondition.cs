@@ -1,0 +1,44 @@
+using PlayerAccountAuthorizationSDK;
+using System.Collections.Generic;
+using System.Linq;
+using System;
+
+namespace Updater
+{
+    /// <summary>
+    /// Passes only when every ';'-separated name in RequiredGroups is held by the account, either
+    /// as a group value or as a role.
+    /// </summary>
+    public class SubscriberGroupsCondition : ICondition
+    {
+        public SubscriberGroupsCondition()
+        {
+        }
+
+        private string name;
+
+        public override string Name { get => name; set => name = value; }
+
+        internal override bool CurrentResult
+        {
+            get
+            {
+                // FAIL if we don't need an account for these groups or don't have one
+                if (!Updater.TestForAccountNeeded() || UpdaterCore.MyAccountInfo == null)
+                {
+                    return false;
+                }
+
+                string[] RequiredAdGroups = this.RequiredGroups.Split(new Char[] { ';' });
+
+                IEnumerable<string> MyAdGroups = (from p in UpdaterCore.MyAccountInfo.Groups select p.Value).Union(UpdaterCore.MyAccountInfo.Roles);
+
+                // Except uses the default string comparer, so names must match exactly, including
+                // case.
+                return RequiredAdGroups.Except(MyAdGroups).Any() == false;
+            }
+        }
+
+        public string RequiredGroups { set; get; }
+    }
+}

@@ -1,0 +1,281 @@
+using LoggerLibrary;
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Security;
+using System.Security.AccessControl;
+using System.Security.Principal;
+using System.Threading;
+
+namespace SingleInstance
+{
+    public class SingleInstance : IDisposable
+    {
+        private readonly ISingleInstanceApp siApp = null;
+        private EventWaitHandle ewh = null; //used to check if we are the first instance of the application
+        private RegisteredWaitHandle registeredWaitHandle = null;
+        private EventWaitHandle ewh2 = null; //used if we are the first instance to communicate with other instances of the application
+        private RegisteredWaitHandle registeredWaitHandle2 = null;
+        private readonly Logger Logger = null;
+        readonly string ApplicationRunningEventName = "";
+        readonly string CommandlineEventName = "";
+        readonly string ShowFirstInstanceEventName = "";
+        public SingleInstance(ISingleInstanceApp siApp, string eventName, Logger logger)
+        {
+            this.siApp = siApp;
+            Logger = logger;
+            ApplicationRunningEventName = eventName;
+            // With eventName "App" the names are "App_CommandLine" and "App_ShowFirstInstance";
+            // every copy must pass the same eventName to find the others.
+            CommandlineEventName = string.Format("{0}_CommandLine", eventName);
+            ShowFirstInstanceEventName = string.Format("{0}_ShowFirstInstance", eventName);
+        }
+
+        /// <returns>true if this is the first running instance.</returns>
+        public bool Make(bool showFirstInstance = false)
+        {
+            // Every path below returns true, so the result does not tell a first copy from a later
+            // one.
+            try
+            {
+                if (!EventWaitHandle.TryOpenExisting(ApplicationRunningEventName, out var alreadyRunning))
+                {
+                    return MakeSingleInstance();
+                }
+
+                var result = false;
+                try
+                {
+                    try
+                    {
+                        var currentProcess = Process.GetCurrentProcess();
+                        var securitySettings = new EventWaitHandleSecurity();
+                        // World access with Synchronize and Modify lets a copy under any user
+                        // account wait on the event and Set it.
+                        securitySettings.AddAccessRule(new EventWaitHandleAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify, AccessControlType.Allow));
+                        EventWaitHandle commandLineHandle = null;
+                        try
+                        {
+                            commandLineHandle = new EventWaitHandle(false, EventResetMode.AutoReset, CommandlineEventName, out bool created, securitySettings);
+                            // Another waiting copy already holds this event. Being auto-reset, one
+                            // Set from the running copy wakes only one of the waiters.
+                            if (!created)
+                            {
+                                Logger.AddText("Event created already.");
+                            }
+                            if (Process.GetProcessesByName(currentProcess.ProcessName).Any(p => p.Id == currentProcess.Id))
+                            {
+                                var stopWatch = Stopwatch.StartNew();
+                                do
+                                {
+                                    // Signals the running copy, then waits up to one second for
+                                    // its answer on the command line event, which is auto-reset,
+                                    // so one WaitOne consumes it.
+                                    alreadyRunning.Set();
+                                    result = commandLineHandle.WaitOne(TimeSpan.FromSeconds(1));
+                                    if (result)
+                                    {
+                                        break;
+                                    }
+                                    // Gives up after 10 minutes, about 600 one-second rounds, and
+                                    // falls through to ending the other copies.
+                                    if (stopWatch.Elapsed >= TimeSpan.FromMinutes(10))
+                                    {
+                                        break;
+                                    }
+                                } while (Process.GetProcessesByName(currentProcess.ProcessName).Any(p => p.Id == currentProcess.Id));
+                            }
+                        }
+                        finally
+                        {
+                            if (commandLineHandle != null)
+                            {
+                                commandLineHandle.Close();
+                            }
+                        }
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.AddText("Error: " + ex.ToString());
+                    }
+                }
+                finally
+                {
+                    if (alreadyRunning != null)
+                    {
+                        alreadyRunning.Close();
+                    }
+                }
+                if (result)
+                {
+                    Logger.AddText("Running as the first instance of the application");
+                    if (showFirstInstance)
+                    {
+                        try
+                        {
+                            Logger.AddText("Showing first instance.");
+                            // Wakes the running copy's show callback, which calls siApp.ExitApp.
+                            // If that copy never made the show event, OpenExisting throws and the
+                            // empty catch ignores it.
+                            bool stat = EventWaitHandle.OpenExisting(ShowFirstInstanceEventName).Set();
+                        }
+                        catch
+                        {
+
+                        }
+                    }
+                    return true;
+                }
+                try
+                {
+                    {
+                        var currentProcess = Process.GetCurrentProcess();
+                        var result2 = false;
+                        // Every other process with this name is ended, waiting copies included,
+                        // not only the one that owns the events.
+                        foreach (var p in Process.GetProcessesByName(currentProcess.ProcessName).Where(p => p.Id != currentProcess.Id))
+                        {
+                            Logger.AddText($"KILLING OTHER PROCESS id: {p.Id}");
+                            result2 = true;
+                            p.Kill();
+                            // A process still alive after 500 ms leads to the catch below, which
+                            // reports to siApp.OnSecondInstanceFound and registers no events for
+                            // this copy.
+                            if (!p.WaitForExit(500))
+                            {
+                                throw new Exception("Failed to Exit");
+                            }
+                        }
+                        if (result2)
+                        {
+                            Logger.AddText("Killed other instance of the application.");
+                        }
+                    }
+                    return MakeSingleInstance();
+                }
+                catch (Exception ex)
+                {
+                    siApp.OnSecondInstanceFound("Error in Make." + ex.ToString());
+                    return true;
+                }
+            }
+            catch (Exception)
+            {
+                // Any failure above, including while opening the running event, makes this copy
+                // take over the events.
+                return MakeSingleInstance();
+            }
+        }
+
+
+        private bool MakeSingleInstance()
+        {
+            Logger.AddText("Running as the second instance of the application.");
+            // The show event is made before the running event, because a later copy opens the show
+            // event only after it has found the running event.
+            CreateEventWaitHandle();
+            return FindOutIfWereSuppsedToShutDown();
+        }
+
+        bool FindOutIfWereSuppsedToShutDown()
+        {
+            var securitySettings = new EventWaitHandleSecurity();
+            securitySettings.AddAccessRule(new EventWaitHandleAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify, AccessControlType.Allow));
+
+            ewh = new EventWaitHandle(false, EventResetMode.AutoReset, ApplicationRunningEventName, out bool createdNew, securitySettings);
+            // The running event already exists, so another copy owns it; this copy registers no
+            // handler and answers no later copies.
+            if (!createdNew)
+            {
+                Logger.AddText("Event Wait Handle was not created.");
+                ewh.Close();
+                return true;
+            }
+
+            // Registered with executeOnlyOnce, so this copy answers only the first signal on the
+            // running event it ever gets.
+            registeredWaitHandle = ThreadPool.RegisterWaitForSingleObject(
+                ewh, ApplicationRunningEventSignaled, null, Timeout.Infinite, true
+            );
+            ewh.Close();
+            return true;
+        }
+
+        /// <summary>
+        /// Runs on a thread pool thread. If the app is closing it exits; otherwise it answers the
+        /// waiting copy through the command line event.
+        /// </summary>
+        private void ApplicationRunningEventSignaled(object state, bool timedOut)
+        {
+            if (siApp.IsClosing)
+            {
+                Logger.AddText("Closing Application.");
+                siApp.ExitApp(this);
+
+            }
+            else
+            {
+                Logger.AddText("Not Closing Application: App may try to Show itself.");
+                try
+                {
+                    // Throws when no waiting copy has created the command line event; the catch
+                    // only logs it.
+                    bool stat = EventWaitHandle.OpenExisting(CommandlineEventName).Set();
+                }
+                catch
+                {
+                    Logger.AddText("Issue Showing itself.");
+                }
+            }
+        }
+
+        private void CreateEventWaitHandle()
+        {
+            var securitySettings = new EventWaitHandleSecurity();
+            securitySettings.AddAccessRule(new EventWaitHandleAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify, AccessControlType.Allow));
+            ewh2 = new EventWaitHandle(false, EventResetMode.AutoReset, this.ShowFirstInstanceEventName, out bool createdNew, securitySettings);
+            registeredWaitHandle2 = ThreadPool.RegisterWaitForSingleObject(
+                ewh2, this.WaitOrTimerCallback, null, Timeout.Infinite, true
+            );
+            ewh2.Close();
+            return;
+        }
+
+        private void WaitOrTimerCallback(object state, bool timedOut)
+        {
+            siApp.ExitApp(this);
+        }
+
+        #region IDisposable Members
+
+        /// <summary>
+        /// Implement IDisposable to close the event wait handles and unregister the app events.
+        /// </summary>
+        public void Dispose()
+        {
+            if (ewh != null)
+            {
+                var handle = registeredWaitHandle;
+                if (handle != null)
+                {
+                    registeredWaitHandle.Unregister(ewh);
+                }
+                ewh.Close();
+            }
+            if (ewh2 != null)
+            {
+                var handle = registeredWaitHandle2;
+                if (handle != null)
+                {
+                    registeredWaitHandle2.Unregister(ewh2);
+                }
+                ewh2.Close();
+
+            }
+            GC.SuppressFinalize(this);
+        }
+
+        #endregion IDisposable Members
+
+    }
+}
