@@ -128,5 +128,10 @@ namespace PlayerAccountAuthorizationSDK
         {
             get; set;
         }
+
+        public ErrorId? ErrorId
+        {
+            get; set;
+        }
     }
 }

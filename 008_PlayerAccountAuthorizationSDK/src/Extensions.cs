@@ -22,8 +22,8 @@ namespace PlayerAccountAuthorizationSDK
 				throw new ArgumentNullException(nameof(result));
 			}
 
-			if (result.IsValid)
-				return result.Data.BannedUserInfo.Any();
+			if (result.Success)
+				return !result.Data.BannedUserInfo.Any();
 
 			// Only these two validation errors mean "not valid"; any other error id is thrown
 			// rather than reported as false.

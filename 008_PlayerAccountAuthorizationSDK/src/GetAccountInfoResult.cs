@@ -41,6 +41,7 @@ namespace PlayerAccountAuthorizationSDK
         /// Null means the account is not suspended. A non-null value carries the suspension time.
         /// </summary>
         Dunning dunning;
+        IList<string> bannedUserInfo;
 
         /// <summary>
         /// The parameterless constructor leaves every reference field null and every DateTime at
@@ -344,6 +345,21 @@ namespace PlayerAccountAuthorizationSDK
             set
             {
                 this.dunning = value;
+            }
+        }
+
+        /// <summary>
+        /// Bans on this user; empty when the user is not banned.
+        /// </summary>
+        public IList<string> BannedUserInfo
+        {
+            get
+            {
+                return this.bannedUserInfo;
+            }
+            set
+            {
+                this.bannedUserInfo = value;
             }
         }
 

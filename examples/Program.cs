@@ -1,0 +1,27 @@
+using System;
+using System.Linq;
+
+namespace Examples
+{
+    /// <summary>
+    /// Runs one library's example: Examples.exe &lt;part&gt; &lt;args…&gt;.
+    /// </summary>
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.Error.WriteLine("usage: Examples.exe <part> <args...>");
+                return 2;
+            }
+            var rest = args.Skip(1).ToArray();
+            switch (args[0])
+            {
+                default:
+                    Console.Error.WriteLine("unknown part: " + args[0]);
+                    return 2;
+            }
+        }
+    }
+}
