@@ -129,8 +129,8 @@ namespace System.Management
 
         static IEnumerable<Dictionary<string, object>> PnPEntities()
         {
-            var devices = Directory.GetDirectories("/sys/bus/pci/devices").Concat(Directory.Exists("/sys/bus/usb/devices")
-                ? Directory.GetDirectories("/sys/bus/usb/devices").Where(d => File.Exists(d + "/idVendor")) : new string[0]);
+            var devices = new[] { "/sys/bus/pci/devices", "/sys/bus/usb/devices" }.Where(Directory.Exists).SelectMany(Directory.GetDirectories)
+                .Where(d => !d.StartsWith("/sys/bus/usb/") || File.Exists(d + "/idVendor")); // USB devices, not their interfaces
             foreach (var link in devices.OrderBy(d => d))
             {
                 string device = RealPath(link);
