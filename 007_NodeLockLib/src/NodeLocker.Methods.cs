@@ -44,7 +44,7 @@ namespace NodeLockLib
             // property unset and does not stop the others.
             try
             {
-                nk.CPUID = GetCpuID();
+                nk.Motherboard_Key = GetCpuID();
             }
             catch
             {
@@ -52,7 +52,7 @@ namespace NodeLockLib
             }
             try
             {
-                nk.MACAddresses = GetMacAddresses();
+                nk.NIC_MACs = GetMacAddresses();
             }
             catch
             {
@@ -60,7 +60,7 @@ namespace NodeLockLib
             }
             try
             {
-                nk.IPAddresses = GetIPAddresses();
+                nk.HDD_Keys = GetIPAddresses();
             }
             catch
             {
@@ -116,7 +116,7 @@ namespace NodeLockLib
                     return (string)mo["ProcessorId"];
                 }
             }
-            // Null when no processor reports an ID; GetSystemNodeKey then leaves CPUID as null.
+            // Null when no processor reports an ID; GetSystemNodeKey then leaves Motherboard_Key as null.
             return null;
         }
         
