@@ -18,6 +18,8 @@ namespace Examples
             var rest = args.Skip(1).ToArray();
             switch (args[0])
             {
+                case "settings": return SettingsExample.Run(rest);
+                case "account-info": return AccountInfoExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;

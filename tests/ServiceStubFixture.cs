@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace Tests
@@ -29,9 +30,11 @@ namespace Tests
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             });
-            process.StandardOutput.ReadLine();
-            process.OutputDataReceived += (s, e) => { };
+            // Mono forbids mixing ReadLine with BeginOutputReadLine: wait for the first line here.
+            var listening = new ManualResetEventSlim();
+            process.OutputDataReceived += (s, e) => listening.Set();
             process.BeginOutputReadLine();
+            listening.Wait(TimeSpan.FromSeconds(30));
             BaseUrl = $"http://127.0.0.1:{port}/";
             Environment.SetEnvironmentVariable("PlayerAccountApiUrl_1", BaseUrl + "accountinfo/");
             Environment.SetEnvironmentVariable("MediaServiceUrl", BaseUrl + "media/");

@@ -30,6 +30,17 @@ namespace AppSettingsLibrary
             // write settings to HKCUSoftware\[CompanyName]\[ApplictionName]\[SettingName]
 
             this.mCompanyName = string.IsNullOrEmpty(CompanyName) ? FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).CompanyName : CompanyName;
+
+            // Move a legacy settings file into the registry; a failure is kept for ResetIfInvalid.
+            try
+            {
+                ImportLegacySettingsFile();
+            }
+            catch (Exception ex)
+            {
+                this.mResetIfInvalidEx = ex;
+                LogAssemblyException(ex.ToString());
+            }
         }
 
         // Open registry key and return a base registry key
@@ -37,15 +48,15 @@ namespace AppSettingsLibrary
         {
             var userRoot = Registry.CurrentUser;
             var subkey = @"Software\";
-            using (var regKey = userRoot.OpenSubKey(subkey, true))  // open base key
+            using (var regKey = userRoot.CreateSubKey(subkey))  // open base key
             {
-                // Both the company and application subkeys must already exist. OpenSubKey returns
-                // null otherwise, and the later use throws.
-                using (var companyKey = regKey.OpenSubKey(this.mCompanyName, true))
+                // Software (missing in a fresh Mono registry), the company and application subkeys
+                // are created when they don't exist yet.
+                using (var companyKey = regKey.CreateSubKey(this.mCompanyName))
                 {
                     // The parent keys are closed here, but the returned child handle stays open.
                     // The caller owns and disposes it.
-                    return companyKey.OpenSubKey(this.mApplicationName, true);   // return base key
+                    return companyKey.CreateSubKey(this.mApplicationName);   // return base key
                 }
             }
         }
@@ -83,7 +94,7 @@ namespace AppSettingsLibrary
         {
             try
             {
-                string settingName = GetSettingNameFromCallStack("set_");   // get functions caller name
+                string settingName = GetSettingNameFromCallStack("get_");   // get functions caller name
 
                 using (RegistryKey baseRegistryKey = OpenRegistryBaseKey())
                 {
@@ -167,10 +178,9 @@ namespace AppSettingsLibrary
         // Throws SystemException
         // Throws SecurityException
         // Throws UnauthorizedAccessException
-        private void SetSettingImplementation<T>(T value, string settingName = null)
+        private void SetSettingImplementation<T>(T value, string settingName = null, Type valueType = null)
         {
-            // Checked before the name lookup or any registry access, so legacy import is blocked
-            // too.
+            // Checked before the name lookup or any registry access.
             if (ReadOnlyMode)
             {
                 throw new IOException("AppSettings is read only.");
@@ -188,7 +198,8 @@ namespace AppSettingsLibrary
                 {
                     using (XmlWriter writer = XmlWriter.Create(sw, Settings))
                     {
-                        new XmlSerializer(typeof(T)).Serialize(writer, value);
+                        // The legacy import passes the value's own type, so that GetSetting can read it back.
+                        new XmlSerializer(valueType ?? typeof(T)).Serialize(writer, value);
                         baseRegistryKey.SetValue(settingName, sw.ToString(), RegistryValueKind.String);
                     }
                 }
@@ -279,7 +290,7 @@ namespace AppSettingsLibrary
                                     else
                                     {
                                         object value = new XmlSerializer(dataType).Deserialize(reader);
-                                        SetSettingImplementation<object>(value, settingName);
+                                        SetSettingImplementation<object>(value, settingName, dataType);
                                     }
                                 }
                             }

@@ -5,6 +5,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace PlayerAccountAuthorizationSDK
 {
@@ -75,11 +76,16 @@ namespace PlayerAccountAuthorizationSDK
                 throw new PlayerAccountAuthorizationSdkException($@"Http call returned HttpStatusCode : {(int)response.StatusCode}. Username= {authUserName}. ResponseContent= {rawContent}.");
             }
 
-            // On failure the raw body is returned as ErrorMessage and Data stays default; only
-            // successful JSON bodies are deserialized.
+            // On failure the raw body is returned as ErrorMessage, with the reply's errorId when
+            // ErrorId knows it, and Data stays default; only successful JSON bodies are deserialized.
             if (!result.Success)
             {
                 result.ErrorMessage = rawContent;
+                ErrorId errorId;
+                if (Enum.TryParse((JToken.Parse(rawContent) as JObject)?["errorId"]?.ToString(), out errorId) && Enum.IsDefined(typeof(ErrorId), errorId))
+                {
+                    result.ErrorId = errorId;
+                }
                 return result;
             }
             result.Data = JsonConvert.DeserializeObject<GetAccountInfoResult>(rawContent);

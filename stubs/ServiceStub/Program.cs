@@ -26,6 +26,7 @@ namespace ServiceStub
         static readonly Dictionary<string, Action<HttpListenerContext, string>> Services =
             new Dictionary<string, Action<HttpListenerContext, string>>
             {
+                { "accountinfo", AccountInfoApi.Handle },
             };
 
         public static void Main(string[] args)
