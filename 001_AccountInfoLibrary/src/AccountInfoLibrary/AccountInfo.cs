@@ -86,6 +86,7 @@ namespace AccountInfoLibrary
                 try
                 {
                     Registry.CurrentUser.CreateSubKey(infoRegKey).SetValue("AccountID", value);
+                    Registry.LocalMachine.CreateSubKey(infoRegKey).SetValue("AccountID", value);
                 } catch (Exception)
                 { }
             }

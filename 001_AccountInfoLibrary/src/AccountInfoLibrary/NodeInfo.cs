@@ -120,7 +120,7 @@ namespace AccountInfoLibrary
             StringBuilder sb = new StringBuilder();
             sb.Append(String.Concat("{ MachineName = ", this.MachineName));
             sb.Append(String.Concat("UserName = ", this.UserName, ", DomainName = ", this.DomainName));
-            sb.Append(String.Concat(", IpAddresses = ", String.Join("test", this.IpAddresses)));
+            sb.Append(String.Concat(", IpAddresses = ", String.Join(", ", this.IpAddresses)));
 
             return sb.ToString();
         }

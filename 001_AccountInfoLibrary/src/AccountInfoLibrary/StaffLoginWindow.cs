@@ -296,18 +296,18 @@ namespace AccountInfoLibrary
             try
             {
                 var apiResult =
-                    await WebApiClient.GetAccountInfo(UserName, password, c);
+                    await AccountInfo.GetAccountInfo(UserName, password, c);
 
-                if (!apiResult.IsSuccessStatusCode)
+                if (!apiResult.Success)
                 {
                     MessageBox.Show(
                         "Ошибка авторизации.\r\n" +
-                        apiResult.Message, "Авторизация", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        apiResult.ErrorMessage, "Авторизация", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     _resetLoginState();
                     return;
                 }
 
-                if (!apiResult.Result.IsStaff)
+                if (!apiResult.Data.IsActiveStaff)
                 {
                     MessageBox.Show(
                         @"Доступ ограничен.
@@ -385,7 +385,7 @@ namespace AccountInfoLibrary
 
         private void _usernameConstant_SelectedIndexChanged(object sender, EventArgs e)
         {
-            var value = _usernameConstant.SelectedItem as string;
+            var value = _usernameConstant.SelectedValue as string;
             if (value != null) _usernameTextBox.Text = value;
         }
 
