@@ -18,8 +18,9 @@ namespace Examples
             var rest = args.Skip(1).ToArray();
             switch (args[0])
             {
-                case "nodelock":
-                    return NodeLockExample.Run(rest);
+                case "settings": return SettingsExample.Run(rest);
+                case "account-info": return AccountInfoExample.Run(rest);
+                case "nodelock": return NodeLockExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;
