@@ -11,7 +11,6 @@ using AccountInfoLibrary;
 using LoggerService;
 using Resources;
 using ServiceClientProxies;
-using XMLSerializerLock;
 
 namespace LoggerLibrary
 {

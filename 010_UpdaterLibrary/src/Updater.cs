@@ -75,7 +75,7 @@ namespace UpdaterLibrary
 			process.StartInfo.UseShellExecute = useExClass;
 			process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
-			LOGGER.WriteInfoLine("Starting process with command '" + process.StartInfo.FileName + "', requiresElevation = " + requiresElevation + ", arguments = " + process.StartInfo.Arguments);
+			LOGGER.LogInformation("Starting process with command '" + process.StartInfo.FileName + "', requiresElevation = " + requiresElevation + ", arguments = " + process.StartInfo.Arguments);
 			if (!useExClass)
 			{
 				// The entry is added before Start so the handlers find it for the first line. It
@@ -95,15 +95,15 @@ namespace UpdaterLibrary
 			}
 			catch (Exception e)
 			{
-				LOGGER.WriteInfoLine("Error occurred reading process output. Message = " + e.ToString());
+				LOGGER.LogInformation("Error occurred reading process output. Message = " + e.ToString());
 			}
 
-			LOGGER.WriteInfoLine("Process information for new process = " + process.Id);
+			LOGGER.LogInformation("Process information for new process = " + process.Id);
 
 			// Keep polling until process is done running
 			while (!process.WaitForExit((int)TimeSpan.FromSeconds(1).TotalMilliseconds))
 			{
-				LOGGER.WriteInfoLine("Waiting for process " + process.Id);
+				LOGGER.LogInformation("Waiting for process " + process.Id);
 
 				bool timedOut = false;
 				// Timeout is measured from the process start time and checked once per poll, so a
@@ -112,7 +112,7 @@ namespace UpdaterLibrary
 				{
 					timedOut = true;
 					error = error + "Process timed out.";
-					LOGGER.WriteInfoLine(error);
+					LOGGER.LogInformation(error);
 				}
 				else if (!requiresElevation)
 				{
@@ -128,7 +128,7 @@ namespace UpdaterLibrary
 							}
 							if (windowProcess.MainWindowHandle != IntPtr.Zero)
 							{
-								LOGGER.WriteInfoLine("Attempting to hide window of process [" + windowProcess.Id + "]");
+								LOGGER.LogInformation("Attempting to hide window of process [" + windowProcess.Id + "]");
 								ShowWindowAsync(windowProcess.MainWindowHandle, WindowShowMinimized);
 								ShowWindowAsync(windowProcess.MainWindowHandle, WindowShowMaximized); // Post minimize so it doesnt popup on the taskbar (show and hide dont do it correctly)
 							}
@@ -152,27 +152,27 @@ namespace UpdaterLibrary
 						{
 							if (IsProcessChildOf(process, windowProcess))
 							{
-								LOGGER.WriteInfoLine("Killing child process " + windowProcess.Id);
+								LOGGER.LogInformation("Killing child process " + windowProcess.Id);
 								windowProcess.Kill();
 							}
 						}
 						catch (Exception e)
 						{
-							LOGGER.WriteInfoLine("Error occured killing process [" + windowProcess.Id + "]. Message = " + e.ToString());
+							LOGGER.LogInformation("Error occured killing process [" + windowProcess.Id + "]. Message = " + e.ToString());
 						}
 					}
 					try
 					{
 						if (!process.HasExited)
 						{
-							LOGGER.WriteInfoLine("Killing process " + process.Id);
+							LOGGER.LogInformation("Killing process " + process.Id);
 							process.Kill();
 							process.WaitForExit(10000);
 						}
 					}
 					catch (Exception e)
 					{
-						LOGGER.WriteInfoLine("Error occured killing process [" + process.Id + "]. Message = " + e.ToString());
+						LOGGER.LogInformation("Error occured killing process [" + process.Id + "]. Message = " + e.ToString());
 					}
 					// The loop ends even if the kill failed. A process still running then gets the
 					// fallback exit code below.
@@ -209,7 +209,7 @@ namespace UpdaterLibrary
 			}
 
 			// Debug info of process
-			LOGGER.WriteInfoLine("Finished installing external process. exitCode = " + exitCode + ", error = '" + error + "', output = '" + output);
+			LOGGER.LogInformation("Finished installing external process. exitCode = " + exitCode + ", error = '" + error + "', output = '" + output);
 		}
 
 		#region Collect process output helper methods
@@ -229,7 +229,7 @@ namespace UpdaterLibrary
 			}
 			catch (Exception e)
 			{
-				LOGGER.WriteInfoLine("Error occured reading standard output from process. Error = " + e.ToString());
+				LOGGER.LogInformation("Error occured reading standard output from process. Error = " + e.ToString());
 			}
 		}
 
@@ -247,7 +247,7 @@ namespace UpdaterLibrary
 			}
 			catch (Exception e)
 			{
-				LOGGER.WriteInfoLine("Error occured reading standard error from process. Error = " + e.ToString());
+				LOGGER.LogInformation("Error occured reading standard error from process. Error = " + e.ToString());
 			}
 		}
 		#endregion
@@ -299,7 +299,7 @@ namespace UpdaterLibrary
 
 					// Throws if the parent has exited, which the outer catch turns into false.
 					Process realParent = Process.GetProcessById(parentProcessId);
-					LOGGER.WriteInfoLine("Parent of process = " + parentProcessId);
+					LOGGER.LogInformation("Parent of process = " + parentProcessId);
 
 					// Calculate?
 					if (realParent.Id == 0)

@@ -2,7 +2,6 @@ using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Ipc;
 using System.Runtime.Remoting.Lifetime;
-using Logger_Library;
 using System.Windows;
 
 namespace SingleInstance
@@ -18,5 +17,9 @@ namespace SingleInstance
 		/// Brings the main window forward when another launch is attempted.
 		/// </summary>
 		void ShowMainWindow();
+		/// <summary>
+		/// Exits the application when another launch is attempted while it is exiting.
+		/// </summary>
+		void ExitApp(SingleInstance singleInstance);
 	}
 }

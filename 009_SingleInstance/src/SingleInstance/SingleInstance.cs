@@ -34,8 +34,6 @@ namespace SingleInstance
         /// <returns>true if this is the first running instance.</returns>
         public bool Make(bool showFirstInstance = false)
         {
-            // Every path below returns true, so the result does not tell a first copy from a later
-            // one.
             try
             {
                 if (!EventWaitHandle.TryOpenExisting(ApplicationRunningEventName, out var alreadyRunning))
@@ -61,7 +59,7 @@ namespace SingleInstance
                             // Set from the running copy wakes only one of the waiters.
                             if (!created)
                             {
-                                Logger.AddText("Event created already.");
+                                Logger.LogInformation("Event created already.");
                             }
                             if (Process.GetProcessesByName(currentProcess.ProcessName).Any(p => p.Id == currentProcess.Id))
                             {
@@ -96,7 +94,7 @@ namespace SingleInstance
                     }
                     catch (Exception ex)
                     {
-                        Logger.AddText("Error: " + ex.ToString());
+                        Logger.LogInformation("Error: " + ex.ToString());
                     }
                 }
                 finally
@@ -108,13 +106,13 @@ namespace SingleInstance
                 }
                 if (result)
                 {
-                    Logger.AddText("Running as the first instance of the application");
+                    Logger.LogInformation("Running as the second instance of the application");
                     if (showFirstInstance)
                     {
                         try
                         {
-                            Logger.AddText("Showing first instance.");
-                            // Wakes the running copy's show callback, which calls siApp.ExitApp.
+                            Logger.LogInformation("Showing first instance.");
+                            // Wakes the running copy's show callback, which calls siApp.ShowMainWindow.
                             // If that copy never made the show event, OpenExisting throws and the
                             // empty catch ignores it.
                             bool stat = EventWaitHandle.OpenExisting(ShowFirstInstanceEventName).Set();
@@ -124,7 +122,7 @@ namespace SingleInstance
 
                         }
                     }
-                    return true;
+                    return false;
                 }
                 try
                 {
@@ -135,12 +133,12 @@ namespace SingleInstance
                         // not only the one that owns the events.
                         foreach (var p in Process.GetProcessesByName(currentProcess.ProcessName).Where(p => p.Id != currentProcess.Id))
                         {
-                            Logger.AddText($"KILLING OTHER PROCESS id: {p.Id}");
+                            Logger.LogInformation($"KILLING OTHER PROCESS id: {p.Id}");
                             result2 = true;
                             p.Kill();
                             // A process still alive after 500 ms leads to the catch below, which
-                            // reports to siApp.OnSecondInstanceFound and registers no events for
-                            // this copy.
+                            // reports to siApp.FatalError and registers no events for this copy,
+                            // which is then not the first.
                             if (!p.WaitForExit(500))
                             {
                                 throw new Exception("Failed to Exit");
@@ -148,15 +146,15 @@ namespace SingleInstance
                         }
                         if (result2)
                         {
-                            Logger.AddText("Killed other instance of the application.");
+                            Logger.LogInformation("Killed other instance of the application.");
                         }
                     }
                     return MakeSingleInstance();
                 }
                 catch (Exception ex)
                 {
-                    siApp.OnSecondInstanceFound("Error in Make." + ex.ToString());
-                    return true;
+                    siApp.FatalError("Error in Make." + ex.ToString());
+                    return false;
                 }
             }
             catch (Exception)
@@ -170,7 +168,7 @@ namespace SingleInstance
 
         private bool MakeSingleInstance()
         {
-            Logger.AddText("Running as the second instance of the application.");
+            Logger.LogInformation("Running as the first instance of the application.");
             // The show event is made before the running event, because a later copy opens the show
             // event only after it has found the running event.
             CreateEventWaitHandle();
@@ -184,12 +182,12 @@ namespace SingleInstance
 
             ewh = new EventWaitHandle(false, EventResetMode.AutoReset, ApplicationRunningEventName, out bool createdNew, securitySettings);
             // The running event already exists, so another copy owns it; this copy registers no
-            // handler and answers no later copies.
+            // handler, answers no later copies and is not the first.
             if (!createdNew)
             {
-                Logger.AddText("Event Wait Handle was not created.");
+                Logger.LogInformation("Event Wait Handle was not created.");
                 ewh.Close();
-                return true;
+                return false;
             }
 
             // Registered with executeOnlyOnce, so this copy answers only the first signal on the
@@ -207,15 +205,15 @@ namespace SingleInstance
         /// </summary>
         private void ApplicationRunningEventSignaled(object state, bool timedOut)
         {
-            if (siApp.IsClosing)
+            if (siApp.IsExiting)
             {
-                Logger.AddText("Closing Application.");
+                Logger.LogInformation("Closing Application.");
                 siApp.ExitApp(this);
 
             }
             else
             {
-                Logger.AddText("Not Closing Application: App may try to Show itself.");
+                Logger.LogInformation("Not Closing Application: App may try to Show itself.");
                 try
                 {
                     // Throws when no waiting copy has created the command line event; the catch
@@ -224,7 +222,7 @@ namespace SingleInstance
                 }
                 catch
                 {
-                    Logger.AddText("Issue Showing itself.");
+                    Logger.LogInformation("Issue Showing itself.");
                 }
             }
         }
@@ -243,7 +241,7 @@ namespace SingleInstance
 
         private void WaitOrTimerCallback(object state, bool timedOut)
         {
-            siApp.ExitApp(this);
+            siApp.ShowMainWindow();
         }
 
         #region IDisposable Members
