@@ -81,10 +81,10 @@ namespace Updater
             // attached after new App().
             Application.Current.DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(App.OnDispatcherUnhandledException);
             App.args = args;
-            App._singleInstance = new SingleInstance.SingleInstance<App>(app, "{4604D6A5-673F-4366-946C-D895CE61F43B}", Core.ApplicationName);
+            App._singleInstance = new SingleInstance.SingleInstance(app, "{4604D6A5-673F-4366-946C-D895CE61F43B}", Core.Logger);
             // When Execute returns false, this process shuts down its services and returns before
             // the WPF loop ever starts.
-            if (App._singleInstance.Execute(preventInstall))
+            if (App._singleInstance.Make(preventInstall))
             {
                 Exception ex = UpdaterSettings.GetLastError();
                 if (ex != null)
@@ -93,7 +93,7 @@ namespace Updater
                 }
                 try
                 {
-                    UpdaterCore.CurrentVersion = VersionHelpers.Ver(Logger.Library.Core.CurrentApplication.ApplicationVersion).ToString();
+                    UpdaterCore.CurrentVersion = VersionHelpers.Ver(Core.CurrentApplication.ApplicationVersion).ToString();
                 }
                 catch { }
             }
@@ -103,11 +103,82 @@ namespace Updater
                 Application.Current.ShutdownMode = ShutdownMode.OnMainWindowClose;
                 UpdaterCore.Shutdown(ResourceBlob.ReadInt32(964) != 0);
                 DiscordRpc.Shutdown();
-                Logger.Library.Core.Shutdown(ResourceBlob.ReadInt32(968));
+                Core.Shutdown(ResourceBlob.ReadInt32(968));
                 return;
             }
             app.InitializeComponent();
             _ = app.Run();
+        }
+    }
+
+    /// <summary>
+    /// The WPF application: it opens MainWindow, logs what fails unhandled, and is the copy that
+    /// SingleInstance asks to show itself when another copy starts.
+    /// </summary>
+    public partial class App : Application, SingleInstance.ISingleInstanceApp
+    {
+        internal static string[] args;
+        internal static SingleInstance.SingleInstance _singleInstance;
+
+        /// <summary>
+        /// Set by MainWindow when it has started in the tray.
+        /// </summary>
+        internal static bool IsInitialized;
+
+        public bool IsExiting { get; private set; }
+
+        /// <summary>
+        /// True when the main window starts in the tray, i.e. when it isn't to be shown on startup.
+        /// </summary>
+        internal static bool GetTaskbarIconState()
+        {
+            return !UpdaterSettings.ShowOnStartup;
+        }
+
+        void App_Startup(object sender, StartupEventArgs e)
+        {
+            MainWindow = new MainWindow { WindowState = GetTaskbarIconState() ? WindowState.Minimized : WindowState.Normal };
+            MainWindow.Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            IsExiting = true;
+            UpdaterCore.Shutdown(true);
+            base.OnExit(e);
+        }
+
+        /// <summary>
+        /// Called from SingleInstance's thread when another copy starts while this one is exiting.
+        /// </summary>
+        public void ExitApp(SingleInstance.SingleInstance singleInstance)
+        {
+            Dispatcher.BeginInvoke(new Action(Shutdown));
+        }
+
+        public void FatalError(string errorMessage)
+        {
+            Core.ExceptionLog(Core.ApplicationName, "FatalError", errorMessage);
+        }
+
+        public void ShowMainWindow()
+        {
+            Updater.MainWindow.GetMainWindow()?.ShowFromOtherInstance();
+        }
+
+        internal static void OnUnhandledException(object sender, UnhandledExceptionEventArgs e)
+        {
+            Core.ExceptionLog(Core.ApplicationName, "UnhandledException", (Exception)e.ExceptionObject, null, null, null);
+        }
+
+        internal static void OnUnhandledExceptionFilter(object sender, DispatcherUnhandledExceptionFilterEventArgs e)
+        {
+            Core.ExceptionLog(Core.ApplicationName, "UnhandledExceptionFilter", e.Exception, null, null, null);
+        }
+
+        internal static void OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
+        {
+            Core.ExceptionLog(Core.ApplicationName, "DispatcherUnhandledException", e.Exception, null, null, null);
         }
     }
 }

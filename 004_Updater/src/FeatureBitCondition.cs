@@ -3,6 +3,8 @@ using System;
 
 namespace Updater
 {
+    using Updater = UpdaterCore;
+
     /// <summary>
     /// Passes only when an account is needed, account info is loaded, and the account grants the
     /// permission named by RequiredFeatureBit.

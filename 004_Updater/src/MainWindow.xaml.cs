@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
@@ -15,6 +16,7 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using App.Instances;
+using Updater.ViewModels;
 
 #pragma warning disable IDE1006
 
@@ -56,6 +58,7 @@ namespace Updater
 
 	void OnInitialized(object sender, EventArgs e)
 	{
+	  ResultsList.ItemsSource = Model.ProductManager.Product.ProductManager.GetInstance().Products.Select(p => new ProductViewModel(p)).ToList();
 	}
 
 	void OnLoaded(object sender, RoutedEventArgs e)
@@ -80,8 +83,8 @@ namespace Updater
 	  }
 	  catch(Exception ex)
 	  {
-		Logger logger = Logger.GetLogger();
-		logger.Error(string.Format(ResourceStringTable.ReadString(9072), ex.Message));
+		Logger logger = Core.Logger;
+		logger.LogError(string.Format(ResourceStringTable.ReadString(9072), ex.Message));
 
 		_notifyIcon.Icon = System.Drawing.SystemIcons.Application;
 	  }
@@ -95,8 +98,8 @@ namespace Updater
 	  }
 	  catch(Exception ex)
 	  {
-		Logger logger = Logger.GetLogger();
-		logger.Error(string.Format(ResourceStringTable.ReadString(9214), ex.Message));
+		Logger logger = Core.Logger;
+		logger.LogError(string.Format(ResourceStringTable.ReadString(9214), ex.Message));
 	  }
 
 	  try
@@ -112,8 +115,8 @@ namespace Updater
 	  }
 	  catch(Exception ex)
 	  {
-		Logger logger = Logger.GetLogger();
-		logger.Error(string.Format(ResourceStringTable.ReadString(9273), ex.Message));
+		Logger logger = Core.Logger;
+		logger.LogError(string.Format(ResourceStringTable.ReadString(9273), ex.Message));
 	  }
 	}
 

@@ -2,6 +2,8 @@ using System;
 
 namespace Updater
 {
+    using Product = Model.ProductManager.Product;
+
     public class RegistryMinimumVersionCondition : ICondition
     {
         private string name;
@@ -28,9 +30,9 @@ namespace Updater
 
                 Version requestedVersion = new Version((string)key);
 
-                // True only when the comparison is negative. Equal versions give false.
+                // True when the registry's version is at or above the minimum.
                 return (UpdaterCore.CompareVersionNumbers(requestedVersion, MinimumRequiredVersion)
-                        < 0 ? true : false);
+                        >= 0 ? true : false);
             }
         }
 

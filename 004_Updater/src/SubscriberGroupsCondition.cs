@@ -5,6 +5,8 @@ using System;
 
 namespace Updater
 {
+    using Updater = UpdaterCore;
+
     /// <summary>
     /// Passes only when every ';'-separated name in RequiredGroups is held by the account, either
     /// as a group value or as a role.
@@ -31,7 +33,7 @@ namespace Updater
 
                 string[] RequiredAdGroups = this.RequiredGroups.Split(new Char[] { ';' });
 
-                IEnumerable<string> MyAdGroups = (from p in UpdaterCore.MyAccountInfo.Groups select p.Value).Union(UpdaterCore.MyAccountInfo.Roles);
+                IEnumerable<string> MyAdGroups = (from p in UpdaterCore.MyAccountInfo.Groups select p.Name).Union(UpdaterCore.MyAccountInfo.LegacyGroups);
 
                 // Except uses the default string comparer, so names must match exactly, including
                 // case.

@@ -17,7 +17,7 @@ namespace Updater
                 // With no account info loaded the condition is never met, so a subscription-gated
                 // update is skipped rather than applied.
                 if (UpdaterCore.MyAccountInfo != null)
-                    return UpdaterCore.MyAccountInfo.Subscriptions.Contains(RequiredSubscription);
+                    return UpdaterCore.MyAccountInfo.SubscriptionKeys.Contains(RequiredSubscription);
                 return false;
             }
         }

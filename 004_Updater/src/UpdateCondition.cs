@@ -9,6 +9,8 @@ using System.Xml.Serialization;
 
 namespace Updater
 {
+	using Product = Model.ProductManager.Product;
+
 	/// <summary>
 	/// Checks if the required file exists with the given version. If the file exists but does not contain version info, this condition will fail.
 	/// </summary>

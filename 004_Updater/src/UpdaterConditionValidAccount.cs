@@ -4,6 +4,8 @@ using ServiceContracts;
 
 namespace Updater
 {
+    using Updater = UpdaterCore;
+
     /// <summary>
     /// Passes when no account is needed. When one is needed, it passes only if account info was
     /// loaded.

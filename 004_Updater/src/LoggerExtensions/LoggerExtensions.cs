@@ -35,7 +35,7 @@ namespace Updater.LoggerExtensions
                 summary["Errors"] = summary["Errors"] + ". " + details;
             }
 
-            logger.LogEntry(summary);
+            logger.LogError(summary);
         }
 
         /// <summary>
@@ -57,7 +57,7 @@ namespace Updater.LoggerExtensions
                 summary.Add("Errors", details);
             }
 
-            logger.LogEntry(summary);
+            logger.LogInformation(summary);
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace Updater.LoggerExtensions
                 summary.Add("ProductVersionGuid", ProductVersionGUID.ToString());
             }
             
-            logger.LogEntry(summary);
+            logger.LogError(summary);
         }
     }
 }

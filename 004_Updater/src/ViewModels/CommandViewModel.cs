@@ -34,7 +34,8 @@ namespace Updater.ViewModels
                 throw new ArgumentNullException("command");
             }
 
-            _displayName = displayName;
+            DisplayName = displayName;
+            _tag = tag;
             Command = command;
         }
 
@@ -55,14 +56,14 @@ namespace Updater.ViewModels
         {
             // Label, Content and Text all read and write the same caption field, so a change made
             // through any one of them is seen through the other two.
-            get { return _displayName; }
+            get { return DisplayName; }
             set
             {
                 // String inequality compares by value, so assigning the same text again raises no
                 // change notice.
-                if (_displayName != value)
+                if (DisplayName != value)
                 {
-                    _displayName = value;
+                    DisplayName = value;
                     OnPropertyChanged("Label");
                 }
             }
@@ -73,12 +74,12 @@ namespace Updater.ViewModels
         /// </summary>
         public string Content
         {
-            get { return _displayName; }
+            get { return DisplayName; }
             set
             {
-                if (_displayName != value)
+                if (DisplayName != value)
                 {
-                    _displayName = value;
+                    DisplayName = value;
                     OnPropertyChanged("Label");
                 }
             }
@@ -89,12 +90,12 @@ namespace Updater.ViewModels
         /// </summary>
         public string Text
         {
-            get { return _displayName; }
+            get { return DisplayName; }
             set
             {
-                if (_displayName != value)
+                if (DisplayName != value)
                 {
-                    _displayName = value;
+                    DisplayName = value;
                     OnPropertyChanged("Label");
                 }
             }
@@ -111,7 +112,7 @@ namespace Updater.ViewModels
                 if (_tag != value)
                 {
                     _tag = value;
-                    OnPropertyChanged("Label");
+                    OnPropertyChanged("Tag");
                 }
             }
         }

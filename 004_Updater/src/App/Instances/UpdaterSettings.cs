@@ -63,13 +63,14 @@ namespace App.Instances
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			get
 			{
-				// Without a stored value, the default version is built from three stored integers.
-				return settings.GetSetting<Version>(new Version(ResourceBlob.ReadInt32(904), ResourceBlob.ReadInt32(908), ResourceBlob.ReadInt32(912)));
+				// Without a stored value, the default version is built from three stored integers. A
+				// Version is kept as its text: XmlSerializer writes none of its read-only parts.
+				return new Version(settings.GetSetting<string>(new Version(ResourceBlob.ReadInt32(904), ResourceBlob.ReadInt32(908), ResourceBlob.ReadInt32(912)).ToString()));
 			}
 			[MethodImpl(MethodImplOptions.NoInlining)]
 			set
 			{
-				settings.SetSetting<Version>(value);
+				settings.SetSetting<string>(value.ToString());
 			}
 		}
 
