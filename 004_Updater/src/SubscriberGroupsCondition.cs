@@ -9,7 +9,7 @@ namespace Updater
 
     /// <summary>
     /// Passes only when every ';'-separated name in RequiredGroups is held by the account, either
-    /// as a group value or as a role.
+    /// as a group name or as a legacy group.
     /// </summary>
     public class SubscriberGroupsCondition : ICondition
     {
