@@ -20,6 +20,9 @@ namespace Examples
             {
                 case "settings": return SettingsExample.Run(rest);
                 case "account-info": return AccountInfoExample.Run(rest);
+                case "logger": return LoggerExample.Run(rest);
+                case "single": return SingleInstanceExample.Run(rest);
+                case "install": return InstallExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;

@@ -56,7 +56,8 @@ namespace UpdaterLibrary
 			// The %WORKING_DIR% placeholder in the arguments is replaced with the working
 			// directory.
 			process.StartInfo = new ProcessStartInfo(installCommand, arguments.Replace("%WORKING_DIR%", workingDir));
-			process.StartInfo.WorkingDirectory = workingDir + "\\";
+			// The separator is this system's: MONO_IOMAP does not map the working directory of a new process.
+			process.StartInfo.WorkingDirectory = workingDir + System.IO.Path.DirectorySeparatorChar;
 			process.StartInfo.CreateNoWindow = true;
 			process.StartInfo.ErrorDialog = false;
 			if (requiresElevation)

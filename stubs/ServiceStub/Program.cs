@@ -27,6 +27,7 @@ namespace ServiceStub
             new Dictionary<string, Action<HttpListenerContext, string>>
             {
                 { "accountinfo", AccountInfoApi.Handle },
+                { "logging", LoggingService.Handle },
             };
 
         public static void Main(string[] args)

@@ -195,7 +195,8 @@ namespace SingleInstance
             registeredWaitHandle = ThreadPool.RegisterWaitForSingleObject(
                 ewh, ApplicationRunningEventSignaled, null, Timeout.Infinite, true
             );
-            ewh.Close();
+            // ewh stays open until Dispose: under Mono a registered wait does not keep the named
+            // event alive, and a later copy would not find it.
             return true;
         }
 
@@ -235,7 +236,6 @@ namespace SingleInstance
             registeredWaitHandle2 = ThreadPool.RegisterWaitForSingleObject(
                 ewh2, this.WaitOrTimerCallback, null, Timeout.Infinite, true
             );
-            ewh2.Close();
             return;
         }
 
