@@ -16,13 +16,7 @@ namespace ServiceClientProxies
 		/// </summary>
 		public static ILoggerService LoggerService
 		{
-			get
-			{
-				string url = Environment.GetEnvironmentVariable("LoggingServiceUrl");
-				if (string.IsNullOrEmpty(url))
-					throw new InvalidOperationException("Environment variable LoggingServiceUrl is not set");
-				return new LoggerServiceClient(url.EndsWith("/") ? url : url + "/");
-			}
+			get { return new LoggerServiceClient(); }
 		}
 
 		/// <summary>
@@ -30,11 +24,18 @@ namespace ServiceClientProxies
 		/// </summary>
 		private class LoggerServiceClient : ILoggerService
 		{
-			private readonly string baseUrl;
-
-			public LoggerServiceClient(string baseUrl)
+			/// <summary>
+			/// Read at each call, which fails while it is not set.
+			/// </summary>
+			private static string baseUrl
 			{
-				this.baseUrl = baseUrl;
+				get
+				{
+					string url = Environment.GetEnvironmentVariable("LoggingServiceUrl");
+					if (string.IsNullOrEmpty(url))
+						throw new InvalidOperationException("Environment variable LoggingServiceUrl is not set");
+					return url.EndsWith("/") ? url : url + "/";
+				}
 			}
 
 			public DateTime ServerTime()

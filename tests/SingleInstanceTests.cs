@@ -1,0 +1,46 @@
+using System;
+using System.Threading;
+using LoggerLibrary;
+using SingleInstance;
+using Xunit;
+
+namespace Tests
+{
+    public class SingleInstanceTests
+    {
+        class App : ISingleInstanceApp
+        {
+            public readonly ManualResetEventSlim Shown = new ManualResetEventSlim();
+            public string Error;
+
+            public bool IsExiting => false;
+            public void FatalError(string errorMessage) => Error = errorMessage;
+            public void ShowMainWindow() => Shown.Set();
+            public void ExitApp(SingleInstance.SingleInstance singleInstance) => throw new InvalidOperationException("not exiting");
+        }
+
+        [Fact]
+        public void MakeIsTrueForTheFirstCopy_FalseForALaterOneWhichShowsTheFirst_TrueAgainAfterDispose()
+        {
+            var logger = new Logger("SingleInstanceTests", false, LoggerTests.Account(9));
+            var name = "SingleInstanceTests." + Guid.NewGuid();
+            var firstApp = new App();
+            var laterApp = new App();
+            using (var first = new SingleInstance.SingleInstance(firstApp, name, logger))
+            {
+                Assert.True(first.Make());
+                using (var later = new SingleInstance.SingleInstance(laterApp, name, logger))
+                {
+                    Assert.False(later.Make(showFirstInstance: true));
+                }
+                Assert.True(firstApp.Shown.Wait(5000));
+                Assert.False(laterApp.Shown.IsSet);
+                Assert.Null(firstApp.Error ?? laterApp.Error);
+            }
+            using (var next = new SingleInstance.SingleInstance(new App(), name, logger))
+            {
+                Assert.True(next.Make());
+            }
+        }
+    }
+}
