@@ -23,6 +23,7 @@ namespace Examples
                 case "logger": return LoggerExample.Run(rest);
                 case "single": return SingleInstanceExample.Run(rest);
                 case "install": return InstallExample.Run(rest);
+                case "nodelock": return NodeLockExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;
