@@ -17,7 +17,7 @@ namespace Examples
                 Console.Error.WriteLine("usage: install <command> <arguments> <workdir>");
                 return 2;
             }
-            Updater.RunInstaller(args[0], args[1], args[2], false, out string error, out string output, out int exitCode, new Logger("InstallExample", false));
+            Updater.RunInstaller(args[0], args[1], args[2], false, out string error, out string output, out int exitCode, new Logger("InstallExample"));
             Console.WriteLine("output: " + output);
             Console.WriteLine("error: " + error);
             Console.WriteLine("exit code: " + exitCode);

@@ -13,7 +13,7 @@ namespace Examples
     {
         public static int Run(string[] args)
         {
-            var logger = new Logger("SingleInstanceExample", false);
+            var logger = new Logger("SingleInstanceExample");
             using (var first = new SingleInstance.SingleInstance(new ExampleApp("first"), "SecurityExamples.single", logger))
             using (var second = new SingleInstance.SingleInstance(new ExampleApp("second"), "SecurityExamples.single", logger))
             {
