@@ -1,19 +1,20 @@
+extern alias updater;
+
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows.Input;
 using AccountInfoLibrary;
-using App.Instances;
+using updater::App.Instances;
 using LoggerLibrary;
 using Microsoft.Win32;
 using SerializeDictionary;
-using Updater;
-using Updater.LoggerExtensions;
-using Updater.Model.ProductManager;
-using Updater.ViewModels;
+using updater::Updater;
+using updater::Updater.LoggerExtensions;
+using updater::Updater.Model.ProductManager;
+using updater::Updater.ViewModels;
 using Xunit;
 
 namespace Tests
