@@ -121,7 +121,8 @@ namespace Updater
         internal static SingleInstance.SingleInstance _singleInstance;
 
         /// <summary>
-        /// Set by MainWindow when it has started in the tray.
+        /// Set by MainWindow: true once it has started in the tray, false when another copy asked
+        /// for it before it was shown.
         /// </summary>
         internal static bool IsInitialized;
 
