@@ -18,6 +18,10 @@ namespace Examples
             var rest = args.Skip(1).ToArray();
             switch (args[0])
             {
+                case "account":
+                    return AccountExample.Run(rest);
+                case "nodeinfo":
+                    return NodeInfoExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;

@@ -26,6 +26,8 @@ namespace ServiceStub
         static readonly Dictionary<string, Action<HttpListenerContext, string>> Services =
             new Dictionary<string, Action<HttpListenerContext, string>>
             {
+                { "playeraccess", PlayerAccessStub.Handle },
+                { "legacy", LegacyStub.Handle },
             };
 
         public static void Main(string[] args)
@@ -83,12 +85,18 @@ namespace ServiceStub
             Accounts.FirstOrDefault(a => string.Equals((string)a["userName"], userName, StringComparison.OrdinalIgnoreCase));
 
         /// <summary>
-        /// The account whose user name and password these are, or null.
+        /// The account whose user name and password these are, or null. The password may come
+        /// plain, encrypted as AccountInfo.EncryptPassword does, or as the staff login's MD5
+        /// (SolnelorEyeLogin.Md5Encode).
         /// </summary>
         public static JObject CheckCredentials(string userName, string password)
         {
             var account = FindAccountByName(userName);
-            return account != null && (string)account["password"] == password ? account : null;
+            if (account == null)
+                return null;
+            var plain = (string)account["password"];
+            return password == plain || password == AccountInfoLibrary.AccountInfo.EncryptPassword(plain)
+                || password == SolnelorEyeLoginSDK.SolnelorEyeLogin.Md5Encode(plain) ? account : null;
         }
 
         /// <summary>
