@@ -26,6 +26,7 @@ namespace ServiceStub
         static readonly Dictionary<string, Action<HttpListenerContext, string>> Services =
             new Dictionary<string, Action<HttpListenerContext, string>>
             {
+                { "accountinfo", AccountInfoApi.Handle },
                 { "playeraccess", PlayerAccessStub.Handle },
                 { "legacy", LegacyStub.Handle },
             };
