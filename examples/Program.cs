@@ -22,6 +22,7 @@ namespace Examples
                 case "account-info": return AccountInfoExample.Run(rest);
                 case "account": return AccountExample.Run(rest);
                 case "nodeinfo": return NodeInfoExample.Run(rest);
+                case "nodelock": return NodeLockExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;
