@@ -271,7 +271,7 @@ namespace AccountInfoLibrary
             }
 
             // Show LoginWindow
-            var loginWindow = new StaffLoginWindow(application, staff);
+            using (var loginWindow = new StaffLoginWindow(application, staff))
             if (loginWindow.ShowDialog(owner) == DialogResult.OK)
             {
                 userName = loginWindow.UserName;

@@ -385,8 +385,7 @@ namespace AccountInfoLibrary
 
         private void _usernameConstant_SelectedIndexChanged(object sender, EventArgs e)
         {
-            var value = _usernameConstant.SelectedValue as string;
-            if (value != null) _usernameTextBox.Text = value;
+            if (_usernameConstant.SelectedItem is KeyValuePair<string, string> item) _usernameTextBox.Text = item.Key;
         }
 
         private void StaffLoginWindow_Shown(object sender, EventArgs e)
