@@ -18,6 +18,12 @@ namespace Examples
             var rest = args.Skip(1).ToArray();
             switch (args[0])
             {
+                case "throttle":
+                    return ThrottleExample.Run(rest);
+                case "media":
+                    return MediaExample.Run(rest);
+                case "unc":
+                    return UncExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;

@@ -136,9 +136,9 @@ namespace CommonServices
                     // With no samples the start stays at DateTime.MaxValue, so the elapsed time is
                     // hugely negative and the result is 0 divided by a negative number.
                     TimeSpan TempTimeSpan = new TimeSpan(DateTime.Now.Ticks - ZeroDataPosTime);
-                    double assumedTransferTime_ms = TempTimeSpan.TotalMilliseconds;
-                    // Dividing by milliseconds gives KB per ms, so 5 KB over 2 ms gives 2.5.
-                    m_CurrentBandwidth_KBps = BandwidthAccumulation / assumedTransferTime_ms;
+                    double assumedTransferTime_s = TempTimeSpan.TotalSeconds;
+                    // Dividing by seconds gives KB per second, so 5 KB over 2 ms gives 2500.
+                    m_CurrentBandwidth_KBps = BandwidthAccumulation / assumedTransferTime_s;
                     m_bKBpsCacheInvalid = false;
                 }
                 return m_CurrentBandwidth_KBps;
@@ -184,9 +184,9 @@ namespace CommonServices
         }
         private void DeleteOldEvents()
         {
-            // The constant is subtracted directly from a tick count, where one tick is 100 ns, so
-            // the window is 30 ticks wide.
-            long OldTransactionOutOnTime = DateTime.Now.Ticks - k_HalfAssumedRTT_ms;
+            // The constant is in milliseconds and the timestamps in ticks (100 ns), so it is
+            // converted: samples older than 30 ms fall out of the window.
+            long OldTransactionOutOnTime = DateTime.Now.Ticks - k_HalfAssumedRTT_ms * TimeSpan.TicksPerMillisecond;
             int NumberDeleted = 0;
             lock (m_TransactionTimes)
             {

@@ -11,7 +11,9 @@ namespace CommonServices
 {
     public static class PlayerWebSvc
     {
-        const string _wsbaseurl = "https://lb.mediaservice.example/login/v10/websvc/";
+        // The base URL of the media web service, from the environment variable MediaServiceUrl
+        // when it is set.
+        static string _wsbaseurl => Environment.GetEnvironmentVariable("MediaServiceUrl") ?? "https://lb.mediaservice.example/login/v10/websvc/";
 
         public static Programs GetPlayerPrograms(string user, string password)
         {
@@ -39,13 +41,13 @@ namespace CommonServices
 
                 PlayerProgramData player = new JavaScriptSerializer().Deserialize<PlayerProgramData>(str);
                 // If the parsed JSON has no PlayerPrograms member, the property stays null and
-                // ToArray throws ArgumentNullException.
-                plist.Items = (ProgramItem[])player.PlayerPrograms.ToArray<ProgramItem>();
+                // ToList throws ArgumentNullException.
+                plist.Items = player.PlayerPrograms.ToList<ProgramItem>();
                 // JavaScriptSerializer only fills a DateTime from the date format it writes itself
                 // or from an ISO 8601 string. Other date forms in the reply make Deserialize
                 // throw.
-                plist.ExpireDate = player.OfflineExpiryDate;
-                plist.Version = player.ProgramVersion;
+                plist.OfflineExpiryDate = player.OfflineExpiryDate;
+                plist.ProgramVersion = player.ProgramVersion;
             }
 
             return plist;

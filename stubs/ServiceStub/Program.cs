@@ -26,6 +26,7 @@ namespace ServiceStub
         static readonly Dictionary<string, Action<HttpListenerContext, string>> Services =
             new Dictionary<string, Action<HttpListenerContext, string>>
             {
+                { "media", MediaService.Handle },
             };
 
         public static void Main(string[] args)
