@@ -18,12 +18,12 @@ namespace Examples
             var rest = args.Skip(1).ToArray();
             switch (args[0])
             {
-                case "throttle":
-                    return ThrottleExample.Run(rest);
-                case "media":
-                    return MediaExample.Run(rest);
-                case "unc":
-                    return UncExample.Run(rest);
+                case "settings": return SettingsExample.Run(rest);
+                case "account-info": return AccountInfoExample.Run(rest);
+                case "nodelock": return NodeLockExample.Run(rest);
+                case "throttle": return ThrottleExample.Run(rest);
+                case "media": return MediaExample.Run(rest);
+                case "unc": return UncExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;

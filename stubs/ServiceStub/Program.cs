@@ -27,6 +27,7 @@ namespace ServiceStub
             new Dictionary<string, Action<HttpListenerContext, string>>
             {
                 { "media", MediaService.Handle },
+                { "accountinfo", AccountInfoApi.Handle },
             };
 
         public static void Main(string[] args)
