@@ -20,6 +20,9 @@ namespace Examples
             {
                 case "settings": return SettingsExample.Run(rest);
                 case "account-info": return AccountInfoExample.Run(rest);
+                case "logger": return LoggerExample.Run(rest);
+                case "single": return SingleInstanceExample.Run(rest);
+                case "install": return InstallExample.Run(rest);
                 case "nodelock": return NodeLockExample.Run(rest);
                 case "throttle": return ThrottleExample.Run(rest);
                 case "media": return MediaExample.Run(rest);

@@ -28,6 +28,7 @@ namespace ServiceStub
             {
                 { "media", MediaService.Handle },
                 { "accountinfo", AccountInfoApi.Handle },
+                { "logging", LoggingService.Handle },
             };
 
         public static void Main(string[] args)
