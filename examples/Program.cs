@@ -22,7 +22,13 @@ namespace Examples
                 case "account-info": return AccountInfoExample.Run(rest);
                 case "account": return AccountExample.Run(rest);
                 case "nodeinfo": return NodeInfoExample.Run(rest);
+                case "logger": return LoggerExample.Run(rest);
+                case "single": return SingleInstanceExample.Run(rest);
+                case "install": return InstallExample.Run(rest);
                 case "nodelock": return NodeLockExample.Run(rest);
+                case "throttle": return ThrottleExample.Run(rest);
+                case "media": return MediaExample.Run(rest);
+                case "unc": return UncExample.Run(rest);
                 default:
                     Console.Error.WriteLine("unknown part: " + args[0]);
                     return 2;

@@ -26,9 +26,11 @@ namespace ServiceStub
         static readonly Dictionary<string, Action<HttpListenerContext, string>> Services =
             new Dictionary<string, Action<HttpListenerContext, string>>
             {
+                { "media", MediaService.Handle },
                 { "accountinfo", AccountInfoApi.Handle },
                 { "playeraccess", PlayerAccessStub.Handle },
                 { "legacy", LegacyStub.Handle },
+                { "logging", LoggingService.Handle },
             };
 
         public static void Main(string[] args)
