@@ -237,6 +237,15 @@ namespace Tests
                 Assert.False(new SubscriberGroupsCondition { RequiredGroups = "Owners;Staff" }.IsMet);
                 Assert.False(new SubscriberGroupsCondition { RequiredGroups = "owners" }.IsMet);
                 Assert.False(new SubscriberSubscriptionCondition { RequiredSubscription = "VIDEO-PRO" }.IsMet);
+
+                // With no start the window is the 15 minutes from the account's player reload time.
+                AccountInfo.UserName = "player@example.com";
+                AccountInfo.Password_RawText = "player-pass";
+                AccountInfo.AccountID = Guid.Parse("3c5e7a9b-1d2f-4b6a-8c0e-2f4a6b8c0d1e");
+                Assert.Equal(TimeSpan.FromHours(4.5), Core.Settings.PlayerReloadTime);
+                var window = new InstallTimeWindowCondition { DaysToSync = Enum.GetValues(typeof(DayOfWeek)).Cast<DayOfWeek>().ToList() };
+                TimeSpan now = TimeZoneInfo.ConvertTime(DateTime.Now, TimeZoneInfo.FindSystemTimeZoneById("America/Los_Angeles")).TimeOfDay;
+                Assert.Equal(now >= TimeSpan.FromHours(4.5) && now <= TimeSpan.FromMinutes(285), window.IsMet);
             }
             finally
             {
