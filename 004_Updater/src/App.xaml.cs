@@ -82,8 +82,8 @@ namespace Updater
             Application.Current.DispatcherUnhandledException += new DispatcherUnhandledExceptionEventHandler(App.OnDispatcherUnhandledException);
             App.args = args;
             App._singleInstance = new SingleInstance.SingleInstance(app, "{4604D6A5-673F-4366-946C-D895CE61F43B}", Core.Logger);
-            // When Execute returns false, this process shuts down its services and returns before
-            // the WPF loop ever starts.
+            // When Make returns false (another copy runs), this process shuts down its services and
+            // returns before the WPF loop ever starts.
             if (App._singleInstance.Make(preventInstall))
             {
                 Exception ex = UpdaterSettings.GetLastError();
