@@ -34,7 +34,7 @@ namespace Updater.ViewModels
                 throw new ArgumentNullException("command");
             }
 
-            DisplayName = displayName;
+            _displayName = displayName;
             _tag = tag;
             Command = command;
         }
@@ -56,14 +56,14 @@ namespace Updater.ViewModels
         {
             // Label, Content and Text all read and write the same caption field, so a change made
             // through any one of them is seen through the other two.
-            get { return DisplayName; }
+            get { return _displayName; }
             set
             {
                 // String inequality compares by value, so assigning the same text again raises no
                 // change notice.
-                if (DisplayName != value)
+                if (_displayName != value)
                 {
-                    DisplayName = value;
+                    _displayName = value;
                     OnPropertyChanged("Label");
                 }
             }
@@ -74,12 +74,12 @@ namespace Updater.ViewModels
         /// </summary>
         public string Content
         {
-            get { return DisplayName; }
+            get { return _displayName; }
             set
             {
-                if (DisplayName != value)
+                if (_displayName != value)
                 {
-                    DisplayName = value;
+                    _displayName = value;
                     OnPropertyChanged("Label");
                 }
             }
@@ -90,12 +90,12 @@ namespace Updater.ViewModels
         /// </summary>
         public string Text
         {
-            get { return DisplayName; }
+            get { return _displayName; }
             set
             {
-                if (DisplayName != value)
+                if (_displayName != value)
                 {
-                    DisplayName = value;
+                    _displayName = value;
                     OnPropertyChanged("Label");
                 }
             }

@@ -12,7 +12,7 @@ namespace Updater.ViewModels
         #region Data
 
         private bool hasChanges;
-        private string displayName;
+        protected string _displayName;
         /// <summary>
         /// Stays false unless a subclass overrides ThrowOnInvalidPropertyName; the private setter
         /// is the only other way to change it.
@@ -40,9 +40,9 @@ namespace Updater.ViewModels
         /// </summary>
         public virtual string DisplayName
         {
-            get { return displayName; }
+            get { return _displayName; }
             // Only subclasses can assign the name; code outside the hierarchy can only read it.
-            protected set { displayName = value; }
+            protected set { _displayName = value; }
         }
 
         /// <summary>
