@@ -3,6 +3,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using AccountInfoLibrary;
 using Newtonsoft.Json;
 
 namespace LegacyWebService
@@ -16,10 +17,10 @@ namespace LegacyWebService
         /// The options of the account <paramref name="accountId"/>; null when the service refuses
         /// these credentials for it.
         /// </summary>
-        public static AccountOptions GetAccountOptions(Guid accountId, string user, string passwordEncrypted)
+        public static AccountInfo.AccountOptions GetAccountOptions(Guid accountId, string user, string passwordEncrypted)
         {
             var reply = Get("GetAccountOptions?accountId=" + accountId, user, passwordEncrypted);
-            return reply == null ? null : JsonConvert.DeserializeObject<AccountOptions>(reply);
+            return reply == null ? null : JsonConvert.DeserializeObject<AccountInfo.AccountOptions>(reply);
         }
 
         /// <summary>
