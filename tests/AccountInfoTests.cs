@@ -111,8 +111,8 @@ namespace Tests
             Assert.False(string.IsNullOrWhiteSpace(info.DomainName));
             Assert.NotNull(info.IpAddresses);
 
-            info.IpAddresses = new[] { "192.0.2.1", "192.0.2.2" };
-            Assert.Contains("IpAddresses = 192.0.2.1, 192.0.2.2", info.ToString());
+            info = new NodeInfo { MachineName = "vm", UserName = "root", DomainName = "(none)", IpAddresses = new[] { "192.0.2.1", "192.0.2.2" } };
+            Assert.Equal("{ MachineName = vm, UserName = root, DomainName = (none), IpAddresses = 192.0.2.1, 192.0.2.2 }", info.ToString());
         }
 
         /// <summary>

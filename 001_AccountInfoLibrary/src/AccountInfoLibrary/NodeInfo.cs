@@ -119,8 +119,8 @@ namespace AccountInfoLibrary
         {
             StringBuilder sb = new StringBuilder();
             sb.Append(String.Concat("{ MachineName = ", this.MachineName));
-            sb.Append(String.Concat("UserName = ", this.UserName, ", DomainName = ", this.DomainName));
-            sb.Append(String.Concat(", IpAddresses = ", String.Join(", ", this.IpAddresses)));
+            sb.Append(String.Concat(", UserName = ", this.UserName, ", DomainName = ", this.DomainName));
+            sb.Append(String.Concat(", IpAddresses = ", String.Join(", ", this.IpAddresses), " }"));
 
             return sb.ToString();
         }
