@@ -22,7 +22,6 @@ namespace Examples
                 return 2;
             }
             NodeKey key = NodeLocker.GetSystemNodeKey();
-            Console.WriteLine("WMI from: " + AppDomain.CurrentDomain.GetAssemblies().First(a => a.GetName().Name == "System.Management").Location);
             Console.WriteLine("-----: NODE KEY :-----");
             Console.WriteLine(key);
             NodeLocker.ClearNodeCache();

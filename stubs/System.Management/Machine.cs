@@ -70,8 +70,6 @@ namespace System.Management
                 p["Manufacturer"] = Field(cpu, "vendor_id");
                 p["DeviceID"] = "CPU" + i;
                 p["SystemName"] = Environment.MachineName;
-                p["Status"] = "OK";
-                p["Availability"] = (ushort)3; // running
                 // Windows' codes for x86, x64, ARM and ARM64, in the order of the Architecture enum.
                 p["Architecture"] = new ushort[] { 0, 9, 5, 12 }[(int)RuntimeInformation.OSArchitecture];
                 string khz = Read("/sys/devices/system/cpu/cpu" + (Field(cpu, "processor") ?? "0") + "/cpufreq/cpuinfo_max_freq");

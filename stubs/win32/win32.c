@@ -1,6 +1,6 @@
 /*
- * Stand-in for the Windows DLL entry points that the libraries import (advapi32 LogonUser and
- * DuplicateToken, kernel32 CloseHandle and FormatMessage for 003's UNCAccess, gdi32
+ * Stand-in for the Windows DLL entry points that the libraries import (advapi32 LogonUser,
+ * kernel32 CloseHandle and FormatMessage for 003's UNCAccess, gdi32
  * AddFontMemResourceEx for 001's StaffLoginWindow), mapped to this library with <dllmap> in the
  * importing library's .dll.config. LogonUser is a plain sign-in stand-in: it checks no password,
  * takes any user name this machine knows and gives its uid as the token, which is what Mono's
@@ -25,12 +25,6 @@ int LogonUser(const char *user, const char *domain, const char *password, int lo
         return 0;
     }
     *token = (void *)(intptr_t)pw->pw_uid;
-    return 1;
-}
-
-int DuplicateToken(void *existing, int impersonationLevel, void **duplicate)
-{
-    *duplicate = existing;
     return 1;
 }
 
