@@ -80,7 +80,7 @@ namespace Updater
         /// </summary>
         public static int CompareVersionNumbers(Version version, Product.VersionNumber number)
         {
-            return CompareVersionNumbers(version, string.Join(".", number.Major, number.Minor, number.Tertiary, number.Build));
+            return CompareVersionNumbers(version, Product.AsVersion(number).ToString());
         }
 
         /// <summary>

@@ -102,7 +102,10 @@ namespace Updater.Model.ProductManager
             return ProductManager.GetInstance().Products.Single(p => p.Versions.Contains(version));
         }
 
-        private static Version AsVersion(VersionNumber number)
+        /// <summary>
+        /// The number as a Version, in the order Major.Minor.Tertiary.Build.
+        /// </summary>
+        internal static Version AsVersion(VersionNumber number)
         {
             return new Version(number.Major, number.Minor, number.Tertiary, number.Build);
         }
