@@ -122,6 +122,15 @@ namespace Tests
         }
 
         [Fact]
+        public async Task QueryValuesStayInTheirParameters()
+        {
+            var reply = new FakeHandler(HttpStatusCode.OK, "application/json", "{}");
+            await With(reply).GetAccountInfo("u", "p", "Sales & Support", "check #2", "tom+jerry@example.com");
+            Assert.Equal("?user=tom%2Bjerry%40example.com&includeFeatureHistory=False&callerApplication=Sales%20%26%20Support&callerPurpose=check%20%232",
+                reply.Request.RequestUri.Query);
+        }
+
+        [Fact]
         public async Task ReplyThatIsNotJsonThrows()
         {
             var html = new FakeHandler(HttpStatusCode.OK, "text/html", "<html>proxy</html>");

@@ -39,11 +39,11 @@ namespace PlayerAccountAuthorizationSDK
                 inquireUserOrGuid = @"Nothing";
             }
 
-            // Values are interpolated without URL encoding, so characters such as & or # in a name
-            // or caller field change the query string.
+            // Values are URL-encoded, so characters such as & or # in a name or caller field stay
+            // inside their own parameter.
             var requestMessage = new HttpRequestMessage(
                 HttpMethod.Get,
-                $@"GetAccountInfo?user={inquireUserOrGuid}&includeFeatureHistory={includeFeatureHistory}&callerApplication={callerApplication}&callerPurpose={callerPurpose}");
+                $@"GetAccountInfo?user={Uri.EscapeDataString(inquireUserOrGuid)}&includeFeatureHistory={includeFeatureHistory}&callerApplication={Uri.EscapeDataString(callerApplication)}&callerPurpose={Uri.EscapeDataString(callerPurpose)}");
 
             requestMessage.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(
                 @"Basic",
