@@ -102,6 +102,19 @@ namespace Tests
             Assert.Null(AccountInfo.CustomerTimeZone);
         }
 
+        /// <summary>
+        /// A password that this library cannot decrypt reads as empty, which TryAutoUpdate takes
+        /// as the sign to replace it.
+        /// </summary>
+        [Fact]
+        public void PasswordSavedInAnOlderFormReadsEmpty()
+        {
+            Store("player@example.com", "player-pass", Guid.Empty);
+            Registry.LocalMachine.OpenSubKey(InfoKey, true).SetValue("Password", SolnelorEyeLoginSDK.SolnelorEyeLogin.Md5Encode("player-pass"));
+
+            Assert.Equal("", AccountInfo.Password_RawText);
+        }
+
         [Fact]
         public void NodeInfoOfThisMachine()
         {

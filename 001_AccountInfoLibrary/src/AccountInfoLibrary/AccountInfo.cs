@@ -71,7 +71,7 @@ namespace AccountInfoLibrary
             {
                 try
                 {
-                    object retVal = Registry.LocalMachine.OpenSubKey(infoRegKey, true).GetValue("AccountID");
+                    object retVal = Registry.LocalMachine.OpenSubKey(infoRegKey).GetValue("AccountID");
                     if (retVal == null)
                         return Guid.Empty;
                     else
@@ -97,7 +97,7 @@ namespace AccountInfoLibrary
             {
                 try
                 {
-                    return Registry.LocalMachine.OpenSubKey(infoRegKey, true).GetValue("UserName").ToString();
+                    return Registry.LocalMachine.OpenSubKey(infoRegKey).GetValue("UserName").ToString();
                 } catch (NullReferenceException)
                 {
                     RegistryKey staffKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
@@ -129,7 +129,7 @@ namespace AccountInfoLibrary
             {
                 try
                 {
-                    return DecryptPassword(Registry.LocalMachine.OpenSubKey(infoRegKey, true).GetValue("Password").ToString());
+                    return DecryptPassword(Registry.LocalMachine.OpenSubKey(infoRegKey).GetValue("Password").ToString());
                 } catch (NullReferenceException)
                 {
                     RegistryKey staffKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.CurrentUser, "");
@@ -143,6 +143,10 @@ namespace AccountInfoLibrary
                         return "";
                     else
                         return DecryptPassword(retVal.ToString());
+                } catch (CryptographicException)
+                {
+                    // saved in the original encryption, which TryAutoUpdate replaces
+                    return "";
                 }
             }
             set
@@ -162,7 +166,7 @@ namespace AccountInfoLibrary
             {
                 try
                 {
-                    return Registry.LocalMachine.OpenSubKey(infoRegKey, true).GetValue("Password").ToString();
+                    return Registry.LocalMachine.OpenSubKey(infoRegKey).GetValue("Password").ToString();
                 }
                 catch (NullReferenceException)
                 {

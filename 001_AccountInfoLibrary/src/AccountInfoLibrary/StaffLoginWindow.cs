@@ -21,6 +21,9 @@ namespace AccountInfoLibrary
 
         private readonly PrivateFontCollection _fonts = new PrivateFontCollection();
 
+        // the fonts' data, which must stay until the collection is disposed
+        private readonly List<IntPtr> _fontMemory = new List<IntPtr>();
+
         #endregion
 
         #region Variables
@@ -75,7 +78,7 @@ namespace AccountInfoLibrary
             uint dummy = 0;
 
             AddFontMemResourceEx(fonmPointer, (uint)Properties.Resources.FFF_Tusj.Length, IntPtr.Zero, ref dummy);
-            Marshal.FreeCoTaskMem(fonmPointer);
+            _fontMemory.Add(fonmPointer);
 
             fontData = Properties.Resources.FFF_Tusj_Bold;
             fonmPointer = Marshal.AllocCoTaskMem(fontData.Length);
@@ -85,7 +88,7 @@ namespace AccountInfoLibrary
 
             AddFontMemResourceEx(fonmPointer, (uint)Properties.Resources.FFF_Tusj_Bold.Length, IntPtr.Zero,
                 ref dummyBoldItalic);
-            Marshal.FreeCoTaskMem(fonmPointer);
+            _fontMemory.Add(fonmPointer);
 
             _mainFontBig = new Font(_fonts.Families[0], 32);
             _mainFontSmall = new Font(_fonts.Families[0], 24);
@@ -100,6 +103,14 @@ namespace AccountInfoLibrary
                 if (_components != null)
                     _components.Dispose();
             base.Dispose(disposing);
+            if (disposing)
+            {
+                _mainFontBig.Dispose();
+                _mainFontSmall.Dispose();
+                _mainFontButtons.Dispose();
+                _fonts.Dispose();
+                _fontMemory.ForEach(Marshal.FreeCoTaskMem);
+            }
         }
 
         private void InitializeComponent()
@@ -318,6 +329,7 @@ namespace AccountInfoLibrary
                 }
 
                 _closeWithSuccess();
+                return;
             }
             catch (Exception)
             {
