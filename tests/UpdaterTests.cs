@@ -79,6 +79,15 @@ namespace Tests
             Assert.Equal("Installed outside window", models["Windowed"].Status);
             Assert.Equal("", models["Numberless"].CurrentVersion);
             Assert.True(models["Numberless"].IsInstalled);
+
+            // Refreshed after the product lost its installed version.
+            var changed = new List<string>();
+            models["Rebooting"].PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            models["Rebooting"].SetDefaults(new Product());
+            Assert.Equal("Not installed", models["Rebooting"].Status);
+            Assert.False(models["Rebooting"].IsInstalled || models["Rebooting"].IsPendingReboot);
+            Assert.Contains("Status", changed);
+            Assert.Contains("CurrentVersion", changed);
         }
 
         [Fact]
@@ -162,15 +171,16 @@ namespace Tests
             string dll = typeof(Newtonsoft.Json.JsonConvert).Assembly.Location;
             var info = FileVersionInfo.GetVersionInfo(dll);
             Environment.SetEnvironmentVariable("UPDATER_TEST_DIR", Path.GetDirectoryName(dll));
-            bool Met(string path, int? build) => new RequiredFileCondition
+            bool Met(string path, int? build, int tertiary = 0) => new RequiredFileCondition
             {
                 RequiredFilePath = path,
-                RequiredVersion = build == null ? null : new Product.VersionNumber { Major = info.ProductMajorPart, Minor = info.ProductMinorPart, Build = build.Value },
+                RequiredVersion = build == null ? null : new Product.VersionNumber { Major = info.ProductMajorPart, Minor = info.ProductMinorPart, Tertiary = info.ProductBuildPart + tertiary, Build = build.Value },
             }.IsMet;
             Assert.True(Met("%UPDATER_TEST_DIR%/" + Path.GetFileName(dll), null));
             Assert.False(Met(dll + ".missing", null));
             Assert.True(Met(dll, info.ProductPrivatePart));
             Assert.False(Met(dll, info.ProductPrivatePart + 1));
+            Assert.False(Met(dll, info.ProductPrivatePart, 1));
         }
 
         [Fact]
@@ -337,7 +347,7 @@ namespace Tests
             command.Text = "Check";
             command.Tag = "later";
             Assert.Equal("Check", command.DisplayName);
-            Assert.Equal(new[] { "Label", "Tag" }, changed);
+            Assert.Equal(new[] { "Label", "Content", "Text", "Tag" }, changed);
         }
     }
 }

@@ -44,6 +44,7 @@ namespace Updater
 					//file must exist, and share the version number
 					conditionMet = version.ProductMajorPart == RequiredVersion.Major &&
 								   version.ProductMinorPart == RequiredVersion.Minor && 
+								   version.ProductBuildPart == RequiredVersion.Tertiary &&
 								   version.ProductPrivatePart == RequiredVersion.Build;
 				}
 

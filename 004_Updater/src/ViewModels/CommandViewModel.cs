@@ -65,6 +65,8 @@ namespace Updater.ViewModels
                 {
                     _displayName = value;
                     OnPropertyChanged("Label");
+                    OnPropertyChanged("Content");
+                    OnPropertyChanged("Text");
                 }
             }
         }
@@ -81,6 +83,8 @@ namespace Updater.ViewModels
                 {
                     _displayName = value;
                     OnPropertyChanged("Label");
+                    OnPropertyChanged("Content");
+                    OnPropertyChanged("Text");
                 }
             }
         }
@@ -97,6 +101,8 @@ namespace Updater.ViewModels
                 {
                     _displayName = value;
                     OnPropertyChanged("Label");
+                    OnPropertyChanged("Content");
+                    OnPropertyChanged("Text");
                 }
             }
         }

@@ -84,9 +84,8 @@ namespace Updater.ViewModels
         /// <param name="product">Contains the data about the product that this View Model will represent</param>
         public void SetDefaults(Product product)
         {
-            // A product with no CurrentVersion takes the else branch, which resets only the two
-            // versions and the status. IsInstalled, IsPendingReboot, HasGreaterVersionInstalled
-            // and IsInWindow keep their previous values, which are false on a new instance.
+            // A product with no CurrentVersion takes the else branch, which resets the two
+            // versions, the status and the four flags.
             if (product.CurrentVersion != null)
             {
                 //If the product has ever been installed, update all info from the latest installed version's data.
@@ -118,17 +117,23 @@ namespace Updater.ViewModels
                 this.newestVersion = null;
                 this.currentVersion = null;
                 this.CurrentStatus = Product.ProductVersion.Status.NOT_INSTALLED;
+                this.IsInstalled = false;
+                this.IsPendingReboot = false;
+                this.HasGreaterVersionInstalled = false;
+                this.IsInWindow = false;
             }
 
             // The property setters raise nothing, so these calls are the only change notifications
-            // this class sends. LatestVersion, CurrentVersion, Status and StatusText are not among
-            // the names announced here.
+            // this class sends. StatusText is not among the names announced here.
             OnPropertyChanged("ProductGUID");
             OnPropertyChanged("CurrentStatus");
             OnPropertyChanged("IsInstalled");
             OnPropertyChanged("IsPendingReboot");
             OnPropertyChanged("HasGreaterVersionInstalled");
             OnPropertyChanged("IsInWindow");
+            OnPropertyChanged("Status");
+            OnPropertyChanged("LatestVersion");
+            OnPropertyChanged("CurrentVersion");
         }
 
         #endregion
