@@ -131,7 +131,7 @@ namespace UpdaterLibrary
 							{
 								LOGGER.LogInformation("Attempting to hide window of process [" + windowProcess.Id + "]");
 								ShowWindowAsync(windowProcess.MainWindowHandle, WindowShowMinimized);
-								ShowWindowAsync(windowProcess.MainWindowHandle, WindowShowMaximized); // Post minimize so it doesnt popup on the taskbar (show and hide dont do it correctly)
+								ShowWindowAsync(windowProcess.MainWindowHandle, WindowShowDoNothing); // Hide (0) after the minimize so it doesnt popup on the taskbar (show and hide dont do it correctly)
 							}
 						}
 					}
@@ -192,6 +192,7 @@ namespace UpdaterLibrary
 				}
 				output = output + outputReaderData[process].StandardOutput;
 				error = error + outputReaderData[process].StandardError;
+				outputReaderData.Remove(process);
 			}
 			else
 			{
@@ -211,6 +212,7 @@ namespace UpdaterLibrary
 
 			// Debug info of process
 			LOGGER.LogInformation("Finished installing external process. exitCode = " + exitCode + ", error = '" + error + "', output = '" + output);
+			process.Dispose();
 		}
 
 		#region Collect process output helper methods
