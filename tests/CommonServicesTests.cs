@@ -50,6 +50,14 @@ namespace Tests
             Assert.Equal(256 * 1024 / 100, throttle.GetSuggestedChunkSize());
         }
 
+        [Fact]
+        public void SuggestedChunkSizeIsAShareOfTheLimitOrGrowsWithTheRate()
+        {
+            Assert.Equal(26214400, new BWThrottle { BandwidthLimit_KBps = 10000 }.GetSuggestedChunkSize());
+            // No limit and nothing sent yet: the smallest size.
+            Assert.Equal(128, new BWThrottle().GetSuggestedChunkSize());
+        }
+
         static string NewFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), "CommonServicesTests-" + Guid.NewGuid().ToString("N"));

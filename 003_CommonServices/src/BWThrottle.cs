@@ -60,7 +60,7 @@ namespace CommonServices
                         {
                             lock (m_TransactionTimes)
                             {
-                                m_TransactionTimes = new List<BandwidthSample>();
+                                m_TransactionTimes.Clear();
                             }
                         }
                         m_BandwidthLimit_KBps = value;
@@ -133,9 +133,10 @@ namespace CommonServices
                             if (TransactionEvent.Timestamp < ZeroDataPosTime) { ZeroDataPosTime = TransactionEvent.Timestamp; }
                         }
                     }
-                    // With no samples the start stays at DateTime.MaxValue, so the elapsed time is
-                    // hugely negative and the result is 0 divided by a negative number.
-                    TimeSpan TempTimeSpan = new TimeSpan(DateTime.Now.Ticks - ZeroDataPosTime);
+                    // The elapsed time is at least one tick, so a sample taken in the same tick gives
+                    // a finite rate; with no samples the start stays at DateTime.MaxValue, and the
+                    // result is 0.
+                    TimeSpan TempTimeSpan = new TimeSpan(Math.Max(1, DateTime.Now.Ticks - ZeroDataPosTime));
                     double assumedTransferTime_s = TempTimeSpan.TotalSeconds;
                     // Dividing by seconds gives KB per second, so 5 KB over 2 ms gives 2500.
                     m_CurrentBandwidth_KBps = BandwidthAccumulation / assumedTransferTime_s;
@@ -148,8 +149,8 @@ namespace CommonServices
         {
             double BytesPerMS = CurrentBandwidth_KBps / 1000.0;
             // Chunk size grows with the base-20 logarithm of the rate. For example, 400000 gives
-            // 400 per ms, log20(400) = 2, and 2 * 128 = 256.
-            int SuggestedSize = (int)Math.Min(1024 * 1024 * 10, Math.Floor(Math.Log(BytesPerMS) / Math.Log(20.0))) * 128;
+            // 400 per ms, log20(400) = 2, and 2 * 128 = 256. Below 20 per ms it stays 128.
+            int SuggestedSize = (int)Math.Max(1, Math.Min(1024 * 1024 * 10, Math.Floor(Math.Log(BytesPerMS) / Math.Log(20.0)))) * 128;
             if (double.IsInfinity(BandwidthLimit_KBps))
             {
                 return Math.Min(50 * 256, SuggestedSize);
@@ -158,7 +159,7 @@ namespace CommonServices
             {
                 // With a limit set, the size is a fixed share of it. A limit of 100 gives 100 *
                 // 256 * 1024 / 100 = 262144.
-                return (int)BandwidthLimit_KBps * 256 * 1024 / 100;
+                return (int)(BandwidthLimit_KBps * 256 * 1024 / 100);
             }
         }
         public async Task RequestBandwidthAsync(double kBRequested, CancellationToken cancellationToken)
