@@ -119,6 +119,15 @@ namespace Tests
             Assert.Equal(new string[] { null, null, null }, entries.Take(3).Select(e => e.details));
             Assert.NotNull(entries[3].details);
             Assert.Equal(12, entries.Count(e => e.entry == "other"));
+
+            // After a second without it, the entry's count starts again: of 7, the first three
+            // and the seventh.
+            logger.CompressDuplicates = true;
+            Thread.Sleep(1100);
+            for (int i = 0; i < 7; i++)
+                logger.LogInformation("same");
+            logger.FlushToDisk();
+            Assert.Equal(9, Entries(account).Count(e => e.entry == "same"));
         }
 
         [Fact]

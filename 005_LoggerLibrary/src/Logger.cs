@@ -404,9 +404,8 @@ namespace LoggerLibrary
 						Directory.CreateDirectory(this._applicationAccountPath);
 						// File.CreateText overwrites the file, so after a successful write it
 						// holds exactly the in-memory list, including the trim note.
-						TextWriter writer = File.CreateText(Path.Combine(this._applicationAccountPath, this.m_currentLogFile));
-						this._xmlSer.Serialize(writer, this._logEntries);
-						writer.Close();
+						using (TextWriter writer = File.CreateText(Path.Combine(this._applicationAccountPath, this.m_currentLogFile)))
+							this._xmlSer.Serialize(writer, this._logEntries);
 						return;
 					}
 					catch (Exception ex)
@@ -559,9 +558,10 @@ namespace LoggerLibrary
 							// The filtering runs only for one configured application name. Entries
 							// without the checked key are removed or kept according to a
 							// configured flag.
-							this._logEntries.RemoveAll(x => x.kvpParams.ContainsKey(EmbeddedStringReader.ReadString(911))
-								? x.kvpParams[EmbeddedStringReader.ReadString(911)].Contains(EmbeddedStringReader.ReadString(928))
-								: EmbeddedResourceReader.ReadInt32(380) != 0);
+							lock (this)
+								this._logEntries.RemoveAll(x => x.kvpParams.ContainsKey(EmbeddedStringReader.ReadString(911))
+									? x.kvpParams[EmbeddedStringReader.ReadString(911)].Contains(EmbeddedStringReader.ReadString(928))
+									: EmbeddedResourceReader.ReadInt32(380) != 0);
 							this.FlushToDisk(EmbeddedResourceReader.ReadInt32(148));
 						}
 						int numLogsPosted = 0;
@@ -623,6 +623,9 @@ namespace LoggerLibrary
 				logEntry.type = type;
 				logEntry.kvpParams = values;
 				this.uploadMessageFromDebug(logEntry.ToString(EmbeddedResourceReader.ReadInt32(196) != 0));
+				// Entries not seen for a second are no longer recent, so their timestamps are dropped.
+				foreach (string idleKey in this._serverDateAndTime.Where(x => DateTime.UtcNow - x.Value.timestamps.Last() >= TimeSpan.FromSeconds(1)).Select(x => x.Key).ToList())
+					this._serverDateAndTime.Remove(idleKey);
 				// The formatted entry serves as the key, so repeats are matched by their text.
 				string entryKey = logEntry.ToString(EmbeddedResourceReader.ReadInt32(200) != 0);
 				if (this._serverDateAndTime.ContainsKey(entryKey) == false)
@@ -649,7 +652,7 @@ namespace LoggerLibrary
 					// burst only every fifth occurrence is kept, when the total count minus 2 is a
 					// multiple of 5. With counts 7, 12 and 17 the kept entry notes 5, 10 and 15,
 					// and the occurrences in between are dropped. The count covers every
-					// occurrence recorded for the key, not only those in the current burst.
+					// occurrence since the entry was last a second without repeats.
 					if (previeousTimeStamps.timestamps.Where(x => now - x < TimeSpan.FromSeconds(1)).Count() > 3)
 					{
 						ThrottleState val = this._serverDateAndTime[entryKey];
