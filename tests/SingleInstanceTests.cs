@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Threading.Tasks;
 using LoggerLibrary;
 using SingleInstance;
 using Xunit;
@@ -36,7 +37,24 @@ namespace Tests
                 Assert.True(firstApp.Shown.Wait(5000));
                 Assert.False(laterApp.Shown.IsSet);
                 Assert.Null(firstApp.Error ?? laterApp.Error);
+
+                // A third copy is answered and shows the first too.
+                firstApp.Shown.Reset();
+                using (var third = new SingleInstance.SingleInstance(new App(), name, logger))
+                {
+                    var made = Task.Run(() => third.Make(showFirstInstance: true));
+                    Assert.True(made.Wait(10000) && !made.Result);
+                }
+                Assert.True(firstApp.Shown.Wait(5000));
             }
+            // Mono lets go of the name a moment after the registered waits end.
+            Assert.True(LoggerTests.Eventually(() =>
+            {
+                if (!EventWaitHandle.TryOpenExisting(name, out var open))
+                    return true;
+                open.Close();
+                return false;
+            }));
             using (var next = new SingleInstance.SingleInstance(new App(), name, logger))
             {
                 Assert.True(next.Make());

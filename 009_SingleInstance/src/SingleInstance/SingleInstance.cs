@@ -190,10 +190,10 @@ namespace SingleInstance
                 return false;
             }
 
-            // Registered with executeOnlyOnce, so this copy answers only the first signal on the
-            // running event it ever gets.
+            // Registered to run on every signal on the running event, so this copy answers each
+            // later copy until Dispose unregisters it.
             registeredWaitHandle = ThreadPool.RegisterWaitForSingleObject(
-                ewh, ApplicationRunningEventSignaled, null, Timeout.Infinite, true
+                ewh, ApplicationRunningEventSignaled, null, Timeout.Infinite, false
             );
             // ewh stays open until Dispose: under Mono a registered wait does not keep the named
             // event alive, and a later copy would not find it.
@@ -234,7 +234,7 @@ namespace SingleInstance
             securitySettings.AddAccessRule(new EventWaitHandleAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify, AccessControlType.Allow));
             ewh2 = new EventWaitHandle(false, EventResetMode.AutoReset, this.ShowFirstInstanceEventName, out bool createdNew, securitySettings);
             registeredWaitHandle2 = ThreadPool.RegisterWaitForSingleObject(
-                ewh2, this.WaitOrTimerCallback, null, Timeout.Infinite, true
+                ewh2, this.WaitOrTimerCallback, null, Timeout.Infinite, false
             );
             return;
         }
