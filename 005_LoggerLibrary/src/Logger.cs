@@ -624,7 +624,8 @@ namespace LoggerLibrary
 				logEntry.kvpParams = values;
 				this.uploadMessageFromDebug(logEntry.ToString(EmbeddedResourceReader.ReadInt32(196) != 0));
 				// Entries not seen for a second are no longer recent, so their timestamps are dropped.
-				foreach (string idleKey in this._serverDateAndTime.Where(x => DateTime.UtcNow - x.Value.timestamps.Last() >= TimeSpan.FromSeconds(1)).Select(x => x.Key).ToList())
+				DateTime idleBefore = DateTime.UtcNow - TimeSpan.FromSeconds(1);
+				foreach (string idleKey in this._serverDateAndTime.Where(x => x.Value.timestamps.Last() <= idleBefore).Select(x => x.Key).ToList())
 					this._serverDateAndTime.Remove(idleKey);
 				// The formatted entry serves as the key, so repeats are matched by their text.
 				string entryKey = logEntry.ToString(EmbeddedResourceReader.ReadInt32(200) != 0);
