@@ -256,7 +256,7 @@ namespace SingleInstance
                 var handle = registeredWaitHandle;
                 if (handle != null)
                 {
-                    registeredWaitHandle.Unregister(ewh);
+                    registeredWaitHandle.Unregister(null);
                 }
                 ewh.Close();
             }
@@ -265,7 +265,7 @@ namespace SingleInstance
                 var handle = registeredWaitHandle2;
                 if (handle != null)
                 {
-                    registeredWaitHandle2.Unregister(ewh2);
+                    registeredWaitHandle2.Unregister(null);
                 }
                 ewh2.Close();
 
