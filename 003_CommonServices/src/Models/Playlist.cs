@@ -30,7 +30,7 @@ namespace CommonServices.Models
             var clone = new Playlist();
             foreach (var item in this.Items)
                 clone.Items.Add((PlaylistItem)item.Clone());
-            clone.DateCreated = (DateTime)this.DateCreated;
+            clone.DateCreated = this.DateCreated;
             return clone;
         }
     }
