@@ -242,9 +242,9 @@ namespace AccountInfoLibrary
             cs.Close();
             return Convert.ToBase64String(ms.ToArray());
         }
-        public static string DecryptPassword(string encrytText)
+        public static string DecryptPassword(string encryptedText)
         {
-            var encryptedData = Convert.FromBase64String(encrytText);
+            var encryptedData = Convert.FromBase64String(encryptedText);
             MemoryStream decryptor = new MemoryStream(encryptedData);
             PasswordDeriveBytes secretkey = new PasswordDeriveBytes(encryptKey, System.Text.Encoding.ASCII.GetBytes(encryptKey));
             Rijndael alg = Rijndael.Create();
@@ -435,8 +435,8 @@ namespace AccountInfoLibrary
                         using (var upgradeKey = RegistryKey.OpenRemoteBaseKey(RegistryHive.LocalMachine, "") ?? throw new Exception("Registry subkey was not found."))
                         using (var passwordKey = upgradeKey.OpenSubKey(infoRegKey, true) ?? throw new Exception("Registry subkey was not found."))
                         {
-                            string savedPasswword = passwordKey.GetValue("Password").ToString();
-                            passwordKey.SetValue("Password", AccountInfo.EncryptPassword(AccountInfo.DecryptPassword(PlayerAccessClient.Create(false).GetPassword(wsTimeout, AccountInfo.UserName, savedPasswword))));
+                            string savedPassword = passwordKey.GetValue("Password").ToString();
+                            passwordKey.SetValue("Password", AccountInfo.EncryptPassword(AccountInfo.DecryptPassword(PlayerAccessClient.Create(false).GetPassword(wsTimeout, AccountInfo.UserName, savedPassword))));
                         }
                     }
                 }

@@ -72,23 +72,23 @@ namespace AccountInfoLibrary
             #region set fonts
 
             var fontData = Properties.Resources.FFF_Tusj;
-            var fonmPointer = Marshal.AllocCoTaskMem(fontData.Length);
-            Marshal.Copy(fontData, 0, fonmPointer, fontData.Length);
-            _fonts.AddMemoryFont(fonmPointer, Properties.Resources.FFF_Tusj.Length);
+            var fontPointer = Marshal.AllocCoTaskMem(fontData.Length);
+            Marshal.Copy(fontData, 0, fontPointer, fontData.Length);
+            _fonts.AddMemoryFont(fontPointer, Properties.Resources.FFF_Tusj.Length);
             uint dummy = 0;
 
-            AddFontMemResourceEx(fonmPointer, (uint)Properties.Resources.FFF_Tusj.Length, IntPtr.Zero, ref dummy);
-            _fontMemory.Add(fonmPointer);
+            AddFontMemResourceEx(fontPointer, (uint)Properties.Resources.FFF_Tusj.Length, IntPtr.Zero, ref dummy);
+            _fontMemory.Add(fontPointer);
 
             fontData = Properties.Resources.FFF_Tusj_Bold;
-            fonmPointer = Marshal.AllocCoTaskMem(fontData.Length);
-            Marshal.Copy(fontData, 0, fonmPointer, fontData.Length);
-            _fonts.AddMemoryFont(fonmPointer, Properties.Resources.FFF_Tusj_Bold.Length);
-            var dummyBoldItalic = (uint)0;
+            fontPointer = Marshal.AllocCoTaskMem(fontData.Length);
+            Marshal.Copy(fontData, 0, fontPointer, fontData.Length);
+            _fonts.AddMemoryFont(fontPointer, Properties.Resources.FFF_Tusj_Bold.Length);
+            uint dummyBoldItalic = 0;
 
-            AddFontMemResourceEx(fonmPointer, (uint)Properties.Resources.FFF_Tusj_Bold.Length, IntPtr.Zero,
+            AddFontMemResourceEx(fontPointer, (uint)Properties.Resources.FFF_Tusj_Bold.Length, IntPtr.Zero,
                 ref dummyBoldItalic);
-            _fontMemory.Add(fonmPointer);
+            _fontMemory.Add(fontPointer);
 
             _mainFontBig = new Font(_fonts.Families[0], 32);
             _mainFontSmall = new Font(_fonts.Families[0], 24);
