@@ -44,11 +44,11 @@ namespace LoggerLibrary
 		private static readonly string LOGKEY_DETAILS = EmbeddedStringReader.ReadString(618);
 		private static readonly string LOGKEY_APPLICATIONPATH = EmbeddedStringReader.ReadString(683);
 
-		private string _openedFile;
+		private string _applicationName;
 
 		public bool ShowTraceOutput;
 
-		private Guid _applicationAccountIDString;
+		private Guid _accountID;
 
 		private bool _multiInstance;
 
@@ -60,7 +60,7 @@ namespace LoggerLibrary
 
 		private Stopwatch m_serverStopWatch;
 
-		private Dictionary<string, ThrottleState> _serverDateAndTime;
+		private Dictionary<string, ThrottleState> _recentEntryTimestamps;
 
 		private bool _compressDuplicates;
 
@@ -207,9 +207,9 @@ namespace LoggerLibrary
 			this.ShowTraceOutput = EmbeddedResourceReader.ReadInt32(348) != 0;
 			this._logEntries = new LogEntryList();
 			this.m_serverStopWatch = new Stopwatch();
-			this._serverDateAndTime = new Dictionary<string, ThrottleState>();
-			this._openedFile = applicationName;
-			this._applicationAccountIDString = accountID;
+			this._recentEntryTimestamps = new Dictionary<string, ThrottleState>();
+			this._applicationName = applicationName;
+			this._accountID = accountID;
             this._multiInstance = multiInstance;
 
             this.LogLevel = (LogType)EmbeddedResourceReader.ReadInt32(372);
@@ -223,16 +223,16 @@ namespace LoggerLibrary
 				this.AllowUpload = allowUpload.Value;
 			// Entries left on disk are loaded before the timer starts, so the first upload
 			// includes them.
-			this.ResetLogFolder();
+			this.LoadLeftoverLogEntries();
 
-			this.m_timer = new System.Threading.Timer(new TimerCallback(this.timerResetUpload));
+			this.m_timer = new System.Threading.Timer(new TimerCallback(this.uploadTimerTick));
 			this.m_timer.Change(EmbeddedResourceReader.ReadInt32(364), EmbeddedResourceReader.ReadInt32(368));
-			this.uploadMessageFromDebug(EmbeddedStringReader.ReadString(855) + this._applicationAccountPath);
+			this.writeTraceMessage(EmbeddedStringReader.ReadString(855) + this._applicationAccountPath);
 
 			// The server clock offset is measured on its own thread so the constructor does not
 			// wait on the service. A failure there is only written to the trace.
-			System.Threading.Thread flushingThread = new System.Threading.Thread(new System.Threading.ThreadStart(new Action(this.flushingThreadHandler)));
-			flushingThread.Start();
+			System.Threading.Thread serverOffsetThread = new System.Threading.Thread(new System.Threading.ThreadStart(this.measureServerOffsetHandler));
+			serverOffsetThread.Start();
 		}
 
 		/// <summary>
@@ -264,7 +264,7 @@ namespace LoggerLibrary
 			get
 			{
 				// Logs are kept per account under the common application data folder.
-				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), string.Format("{0}\\Logger", _applicationAccountIDString.ToString()));
+				return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), string.Format("{0}\\Logger", _accountID.ToString()));
 			}
 		}
 
@@ -276,7 +276,7 @@ namespace LoggerLibrary
 				// separate files.
 				if (this._multiInstance)
 				{
-					string path_root = _openedFile;
+					string path_root = _applicationName;
 					string extensions = EmbeddedStringReader.ReadString(49);
 					int pId = System.Diagnostics.Process.GetCurrentProcess().Id;
 					string instanceString = string.Concat(path_root, extensions, pId.ToString(), EmbeddedStringReader.ReadString(58));
@@ -284,7 +284,7 @@ namespace LoggerLibrary
 					return instanceString;
 				}
 
-				return _openedFile + EmbeddedStringReader.ReadString(67);
+				return _applicationName + EmbeddedStringReader.ReadString(67);
 			}
 		}
         /// <summary>
@@ -316,22 +316,22 @@ namespace LoggerLibrary
 		/// To synchronize uploading any outstanding logs on a separate thread once every X timer interval.
 		/// </summary>
 		/// <param name="o">nothing</param>
-		void timerResetUpload(object o)
+		void uploadTimerTick(object o)
 		{
 			// IsBusy and RunWorkerAsync are checked and called under one lock, so overlapping
 			// timer ticks cannot both start the worker. RunWorkerAsync throws when the worker is
 			// already busy.
 			BackgroundWorker work_thread = this.m_workerThread;
-			bool __lockTaken = false;
+			bool lockTaken = false;
 			try
 			{
-				Monitor.Enter(work_thread, ref __lockTaken);
+				Monitor.Enter(work_thread, ref lockTaken);
 				if (this.m_workerThread.IsBusy == false)
 					this.m_workerThread.RunWorkerAsync(true);
 			}
 			finally
 			{
-				if (__lockTaken)
+				if (lockTaken)
 				{
 					Monitor.Exit(work_thread);
 				}
@@ -410,20 +410,20 @@ namespace LoggerLibrary
 					}
 					catch (Exception ex)
 					{
-						this.uploadMessageFromDebug(EmbeddedStringReader.ReadString(249) + ex.StackTrace);
+						this.writeTraceMessage(EmbeddedStringReader.ReadString(249) + ex.StackTrace);
 						attempt++;
 					}
 				} while (attempt < numRetries);
 				// This is only reached when every attempt failed, because a successful write
 				// returns.
-				this.uploadMessageFromDebug(EmbeddedStringReader.ReadString(314));
+				this.writeTraceMessage(EmbeddedStringReader.ReadString(314));
 			}
 		}
 
 		/// <summary>
 		/// Loads the log entries left in the log files into memory. In multi-instance mode the files of processes that are no longer running are loaded and removed.
 		/// </summary>
-		private void ResetLogFolder()
+		private void LoadLeftoverLogEntries()
 		{
 			// Every failure here is swallowed. For example, a missing folder makes GetFiles throw
 			// and nothing is loaded.
@@ -434,7 +434,7 @@ namespace LoggerLibrary
 				{
 					// Each file name is split on two configured characters, and one segment is
 					// parsed as the id of the process that wrote the file.
-					FileInfo[] logFiles = new DirectoryInfo(this._applicationAccountPath).GetFiles(this._openedFile + EmbeddedStringReader.ReadString(357));
+					FileInfo[] logFiles = new DirectoryInfo(this._applicationAccountPath).GetFiles(this._applicationName + EmbeddedStringReader.ReadString(357));
 					for (int i = 0; i < logFiles.Length; i++)
 					{
 						FileInfo logFile = logFiles[i];
@@ -525,7 +525,7 @@ namespace LoggerLibrary
 				this.m_lastTimeOffsetMeasuredUTC = DateTime.UtcNow;
 				this.m_serverStopWatch.Reset();
 				this.m_serverStopWatch.Start();
-				this.uploadMessageFromDebug(string.Format(EmbeddedStringReader.ReadString(376), this.ServerTimeDifference));
+				this.writeTraceMessage(string.Format(EmbeddedStringReader.ReadString(376), this.ServerTimeDifference));
 			}
 		}
 
@@ -553,7 +553,7 @@ namespace LoggerLibrary
 					var webservice = this.getAppWebServices();
 					try
 					{
-						if (string.Equals(this._openedFile, EmbeddedStringReader.ReadString(459)))
+						if (string.Equals(this._applicationName, EmbeddedStringReader.ReadString(459)))
 						{
 							// The filtering runs only for one configured application name. Entries
 							// without the checked key are removed or kept according to a
@@ -573,7 +573,7 @@ namespace LoggerLibrary
 								// An entry is removed only after PostLog returns, so an entry
 								// whose post throws stays at the head of the list for the next
 								// run.
-								webservice.PostLog(this._applicationAccountIDString, null, this.getSpecifiedLogTimeInServerLocalToServerUTC(logEntry.time), logEntry.type.ToString(), this._openedFile, logEntry.dictionaryParams);
+								webservice.PostLog(this._accountID, null, this.getSpecifiedLogTimeInServerLocalToServerUTC(logEntry.time), logEntry.type.ToString(), this._applicationName, logEntry.dictionaryParams);
 								this._logEntries.Remove(logEntry);
 							}
 							Thread.Sleep(TimeSpan.FromMilliseconds(EmbeddedResourceReader.ReadDouble(164)));
@@ -587,7 +587,7 @@ namespace LoggerLibrary
 					}
 					catch (Exception ex)
 					{
-						uploadMessageFromDebug(EmbeddedStringReader.ReadString(484) + ex.StackTrace);
+						writeTraceMessage(EmbeddedStringReader.ReadString(484) + ex.StackTrace);
 					}
 				}
 			}
@@ -622,25 +622,25 @@ namespace LoggerLibrary
 				logEntry.time = logTime;
 				logEntry.type = type;
 				logEntry.kvpParams = values;
-				this.uploadMessageFromDebug(logEntry.ToString(EmbeddedResourceReader.ReadInt32(196) != 0));
+				this.writeTraceMessage(logEntry.ToString(EmbeddedResourceReader.ReadInt32(196) != 0));
 				// Entries not seen for a second are no longer recent, so their timestamps are dropped.
 				DateTime idleBefore = DateTime.UtcNow - TimeSpan.FromSeconds(1);
-				foreach (string idleKey in this._serverDateAndTime.Where(x => x.Value.timestamps.Last() <= idleBefore).Select(x => x.Key).ToList())
-					this._serverDateAndTime.Remove(idleKey);
+				foreach (string idleKey in this._recentEntryTimestamps.Where(x => x.Value.timestamps.Last() <= idleBefore).Select(x => x.Key).ToList())
+					this._recentEntryTimestamps.Remove(idleKey);
 				// The formatted entry serves as the key, so repeats are matched by their text.
 				string entryKey = logEntry.ToString(EmbeddedResourceReader.ReadInt32(200) != 0);
-				if (this._serverDateAndTime.ContainsKey(entryKey) == false)
+				if (this._recentEntryTimestamps.ContainsKey(entryKey) == false)
 				{
 					ThrottleState val = new ThrottleState();
 					val.timestamps = new List<DateTime>();
 					val.timestamps.Add(DateTime.UtcNow);
-					this._serverDateAndTime.Add(entryKey, val);
+					this._recentEntryTimestamps.Add(entryKey, val);
 				}
 				else
 				{
 					// ThrottleState is a struct, but its list is a reference, so adding to this
 					// copy updates the list stored in the dictionary.
-					ThrottleState val = this._serverDateAndTime[entryKey];
+					ThrottleState val = this._recentEntryTimestamps[entryKey];
 					val.timestamps.Add(DateTime.UtcNow);
 				}
 				bool okToAdd = true;
@@ -648,15 +648,15 @@ namespace LoggerLibrary
 				{
 					// Check for rapid identical log entries.
 					DateTime now = DateTime.UtcNow;
-					ThrottleState previeousTimeStamps = this._serverDateAndTime[entryKey];
+					ThrottleState previousTimeStamps = this._recentEntryTimestamps[entryKey];
 					// More than 3 timestamps within the last second counts as a burst. During a
 					// burst only every fifth occurrence is kept, when the total count minus 2 is a
 					// multiple of 5. With counts 7, 12 and 17 the kept entry notes 5, 10 and 15,
 					// and the occurrences in between are dropped. The count covers every
 					// occurrence since the entry was last a second without repeats.
-					if (previeousTimeStamps.timestamps.Where(x => now - x < TimeSpan.FromSeconds(1)).Count() > 3)
+					if (previousTimeStamps.timestamps.Where(x => now - x < TimeSpan.FromSeconds(1)).Count() > 3)
 					{
-						ThrottleState val = this._serverDateAndTime[entryKey];
+						ThrottleState val = this._recentEntryTimestamps[entryKey];
 						// Only post a 'note' about this every 5 occurrences to keep the log length from ballooning out of control
 						if (((val.timestamps.Count() - 2) % 5) == 0)
 						{
@@ -712,7 +712,7 @@ namespace LoggerLibrary
 
 		public void LogDebug(string entry)
 		{
-			this.uploadMessageFromDebug(entry);
+			this.writeTraceMessage(entry);
 		}
 
 		public void LogError(string entry, string details)
@@ -833,13 +833,13 @@ namespace LoggerLibrary
         /// Writes a message to the trace output when trace output is enabled
         /// </summary>
         /// <param name="message"></param>
-        void uploadMessageFromDebug(string message)
+        void writeTraceMessage(string message)
         {
             try
             {
                 if (ShowTraceOutput)
                 {
-                    System.Diagnostics.Trace.WriteLine(string.Concat(new string[] { ":::", DateTime.UtcNow.ToString(), " for Logger:", this._openedFile, ":", message }));
+                    System.Diagnostics.Trace.WriteLine(string.Concat(new string[] { ":::", DateTime.UtcNow.ToString(), " for Logger:", this._applicationName, ":", message }));
                 }
             }
             catch
@@ -847,7 +847,7 @@ namespace LoggerLibrary
             }
         }
 
-		private void flushingThreadHandler()
+		private void measureServerOffsetHandler()
 		{
 			try
 			{
@@ -855,7 +855,7 @@ namespace LoggerLibrary
 			}
 			catch (Exception ex)
 			{
-				this.uploadMessageFromDebug(EmbeddedStringReader.ReadString(725) + ex.Message);
+				this.writeTraceMessage(EmbeddedStringReader.ReadString(725) + ex.Message);
 			}
 		}
     }
