@@ -12,10 +12,10 @@ namespace SingleInstance
     public class SingleInstance : IDisposable
     {
         private readonly ISingleInstanceApp siApp = null;
-        private EventWaitHandle ewh = null; //used to check if we are the first instance of the application
-        private RegisteredWaitHandle registeredWaitHandle = null;
-        private EventWaitHandle ewh2 = null; //used if we are the first instance to communicate with other instances of the application
-        private RegisteredWaitHandle registeredWaitHandle2 = null;
+        private EventWaitHandle applicationRunningEvent = null; //used to check if we are the first instance of the application
+        private RegisteredWaitHandle applicationRunningWait = null;
+        private EventWaitHandle showFirstInstanceEvent = null; //used if we are the first instance to communicate with other instances of the application
+        private RegisteredWaitHandle showFirstInstanceWait = null;
         private readonly Logger Logger = null;
         readonly string ApplicationRunningEventName = "";
         readonly string CommandlineEventName = "";
@@ -41,7 +41,7 @@ namespace SingleInstance
                     return MakeSingleInstance();
                 }
 
-                var result = false;
+                var answered = false;
                 try
                 {
                     try
@@ -70,8 +70,8 @@ namespace SingleInstance
                                     // its answer on the command line event, which is auto-reset,
                                     // so one WaitOne consumes it.
                                     alreadyRunning.Set();
-                                    result = commandLineHandle.WaitOne(TimeSpan.FromSeconds(1));
-                                    if (result)
+                                    answered = commandLineHandle.WaitOne(TimeSpan.FromSeconds(1));
+                                    if (answered)
                                     {
                                         break;
                                     }
@@ -104,7 +104,7 @@ namespace SingleInstance
                         alreadyRunning.Close();
                     }
                 }
-                if (result)
+                if (answered)
                 {
                     Logger.LogInformation("Running as the second instance of the application");
                     if (showFirstInstance)
@@ -115,7 +115,7 @@ namespace SingleInstance
                             // Wakes the running copy's show callback, which calls siApp.ShowMainWindow.
                             // If that copy never made the show event, OpenExisting throws and the
                             // empty catch ignores it.
-                            bool stat = EventWaitHandle.OpenExisting(ShowFirstInstanceEventName).Set();
+                            EventWaitHandle.OpenExisting(ShowFirstInstanceEventName).Set();
                         }
                         catch
                         {
@@ -128,13 +128,13 @@ namespace SingleInstance
                 {
                     {
                         var currentProcess = Process.GetCurrentProcess();
-                        var result2 = false;
+                        var killedAny = false;
                         // Every other process with this name is ended, waiting copies included,
                         // not only the one that owns the events.
                         foreach (var p in Process.GetProcessesByName(currentProcess.ProcessName).Where(p => p.Id != currentProcess.Id))
                         {
                             Logger.LogInformation($"KILLING OTHER PROCESS id: {p.Id}");
-                            result2 = true;
+                            killedAny = true;
                             p.Kill();
                             // A process still alive after 500 ms leads to the catch below, which
                             // reports to siApp.FatalError and registers no events for this copy,
@@ -144,7 +144,7 @@ namespace SingleInstance
                                 throw new Exception("Failed to Exit");
                             }
                         }
-                        if (result2)
+                        if (killedAny)
                         {
                             Logger.LogInformation("Killed other instance of the application.");
                         }
@@ -171,32 +171,32 @@ namespace SingleInstance
             Logger.LogInformation("Running as the first instance of the application.");
             // The show event is made before the running event, because a later copy opens the show
             // event only after it has found the running event.
-            CreateEventWaitHandle();
-            return FindOutIfWereSuppsedToShutDown();
+            CreateShowFirstInstanceEvent();
+            return CreateApplicationRunningEvent();
         }
 
-        bool FindOutIfWereSuppsedToShutDown()
+        bool CreateApplicationRunningEvent()
         {
             var securitySettings = new EventWaitHandleSecurity();
             securitySettings.AddAccessRule(new EventWaitHandleAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify, AccessControlType.Allow));
 
-            ewh = new EventWaitHandle(false, EventResetMode.AutoReset, ApplicationRunningEventName, out bool createdNew, securitySettings);
+            applicationRunningEvent = new EventWaitHandle(false, EventResetMode.AutoReset, ApplicationRunningEventName, out bool createdNew, securitySettings);
             // The running event already exists, so another copy owns it; this copy registers no
             // handler, answers no later copies and is not the first.
             if (!createdNew)
             {
                 Logger.LogInformation("Event Wait Handle was not created.");
-                ewh.Close();
+                applicationRunningEvent.Close();
                 return false;
             }
 
             // Registered to run on every signal on the running event, so this copy answers each
             // later copy until Dispose unregisters it.
-            registeredWaitHandle = ThreadPool.RegisterWaitForSingleObject(
-                ewh, ApplicationRunningEventSignaled, null, Timeout.Infinite, false
+            applicationRunningWait = ThreadPool.RegisterWaitForSingleObject(
+                applicationRunningEvent, ApplicationRunningEventSignaled, null, Timeout.Infinite, false
             );
-            // ewh stays open until Dispose: under Mono a registered wait does not keep the named
-            // event alive, and a later copy would not find it.
+            // applicationRunningEvent stays open until Dispose: under Mono a registered wait does
+            // not keep the named event alive, and a later copy would not find it.
             return true;
         }
 
@@ -219,7 +219,7 @@ namespace SingleInstance
                 {
                     // Throws when no waiting copy has created the command line event; the catch
                     // only logs it.
-                    bool stat = EventWaitHandle.OpenExisting(CommandlineEventName).Set();
+                    EventWaitHandle.OpenExisting(CommandlineEventName).Set();
                 }
                 catch
                 {
@@ -228,18 +228,17 @@ namespace SingleInstance
             }
         }
 
-        private void CreateEventWaitHandle()
+        private void CreateShowFirstInstanceEvent()
         {
             var securitySettings = new EventWaitHandleSecurity();
             securitySettings.AddAccessRule(new EventWaitHandleAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), EventWaitHandleRights.Synchronize | EventWaitHandleRights.Modify, AccessControlType.Allow));
-            ewh2 = new EventWaitHandle(false, EventResetMode.AutoReset, this.ShowFirstInstanceEventName, out bool createdNew, securitySettings);
-            registeredWaitHandle2 = ThreadPool.RegisterWaitForSingleObject(
-                ewh2, this.WaitOrTimerCallback, null, Timeout.Infinite, false
+            showFirstInstanceEvent = new EventWaitHandle(false, EventResetMode.AutoReset, this.ShowFirstInstanceEventName, out bool createdNew, securitySettings);
+            showFirstInstanceWait = ThreadPool.RegisterWaitForSingleObject(
+                showFirstInstanceEvent, this.ShowFirstInstanceEventSignaled, null, Timeout.Infinite, false
             );
-            return;
         }
 
-        private void WaitOrTimerCallback(object state, bool timedOut)
+        private void ShowFirstInstanceEventSignaled(object state, bool timedOut)
         {
             siApp.ShowMainWindow();
         }
@@ -251,23 +250,21 @@ namespace SingleInstance
         /// </summary>
         public void Dispose()
         {
-            if (ewh != null)
+            if (applicationRunningEvent != null)
             {
-                var handle = registeredWaitHandle;
-                if (handle != null)
+                if (applicationRunningWait != null)
                 {
-                    registeredWaitHandle.Unregister(null);
+                    applicationRunningWait.Unregister(null);
                 }
-                ewh.Close();
+                applicationRunningEvent.Close();
             }
-            if (ewh2 != null)
+            if (showFirstInstanceEvent != null)
             {
-                var handle = registeredWaitHandle2;
-                if (handle != null)
+                if (showFirstInstanceWait != null)
                 {
-                    registeredWaitHandle2.Unregister(null);
+                    showFirstInstanceWait.Unregister(null);
                 }
-                ewh2.Close();
+                showFirstInstanceEvent.Close();
 
             }
             GC.SuppressFinalize(this);
