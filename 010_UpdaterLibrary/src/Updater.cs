@@ -35,7 +35,7 @@ namespace UpdaterLibrary
 		private const int WindowShowNormal = 1;
 		private const int WindowShowMaximized = 3;
 		private const int WindowShowMinimized = 2;
-		private const int WindowShowDoNothing = 0;
+		private const int WindowHide = 0;
 
 		// Define the ShowWindowAsync function import
 		[System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "ShowWindowAsync")]
@@ -51,7 +51,7 @@ namespace UpdaterLibrary
 			error = "";
 
 			// Start the process
-			bool useExClass = false;
+			bool useShellExecute = false;
 			Process process = new Process();
 			// The %WORKING_DIR% placeholder in the arguments is replaced with the working
 			// directory.
@@ -62,10 +62,10 @@ namespace UpdaterLibrary
 			process.StartInfo.ErrorDialog = false;
 			if (requiresElevation)
 			{
-                useExClass = true;
+                useShellExecute = true;
 				process.StartInfo.Verb = "runas"; // Elevate to Administrator
 			}
-			if (!useExClass)
+			if (!useShellExecute)
 			{
 				process.StartInfo.RedirectStandardOutput = true;
 				process.StartInfo.RedirectStandardError = true;
@@ -73,11 +73,11 @@ namespace UpdaterLibrary
 			// The "runas" verb only elevates through the shell, so UseShellExecute must be true.
 			// Redirection needs it false, which is why elevated runs return empty output and
 			// error.
-			process.StartInfo.UseShellExecute = useExClass;
+			process.StartInfo.UseShellExecute = useShellExecute;
 			process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 
 			LOGGER.LogInformation("Starting process with command '" + process.StartInfo.FileName + "', requiresElevation = " + requiresElevation + ", arguments = " + process.StartInfo.Arguments);
-			if (!useExClass)
+			if (!useShellExecute)
 			{
 				// The entry is added before Start so the handlers find it for the first line. It
 				// is keyed by this Process instance, which arrives as the handlers' sender.
@@ -85,10 +85,10 @@ namespace UpdaterLibrary
 				process.OutputDataReceived += Process_OutputDataReceived;
 				process.ErrorDataReceived += Process_ErrorDataReceived;
 			}
-            bool started = process.Start();
+            process.Start();
 			try
 			{
-                if (!useExClass)
+                if (!useShellExecute)
 				{
                     process.BeginErrorReadLine();
 					process.BeginOutputReadLine();
@@ -131,7 +131,7 @@ namespace UpdaterLibrary
 							{
 								LOGGER.LogInformation("Attempting to hide window of process [" + windowProcess.Id + "]");
 								ShowWindowAsync(windowProcess.MainWindowHandle, WindowShowMinimized);
-								ShowWindowAsync(windowProcess.MainWindowHandle, WindowShowDoNothing); // Hide (0) after the minimize so it doesnt popup on the taskbar (show and hide dont do it correctly)
+								ShowWindowAsync(windowProcess.MainWindowHandle, WindowHide); // Hide (0) after the minimize so it doesnt popup on the taskbar (show and hide dont do it correctly)
 							}
 						}
 					}
@@ -182,7 +182,7 @@ namespace UpdaterLibrary
 			}
 
 			// Read process output
-			if (!useExClass)
+			if (!useShellExecute)
 			{
 				if (process.HasExited)
 				{
@@ -260,7 +260,7 @@ namespace UpdaterLibrary
 		/// Walks up the parent chain one level per call, following at most ten ancestors past the
 		/// first. Any WMI or process lookup failure returns false rather than throwing.
 		/// </summary>
-		private static bool IsProcessChildOf(Process parent, Process child, int attempts = 0)
+		private static bool IsProcessChildOf(Process parent, Process child, int depth = 0)
 		{
 			try
 			{
@@ -324,9 +324,9 @@ namespace UpdaterLibrary
 					}
 					else
 					{
-						if (attempts < 10)
+						if (depth < 10)
 						{
-							return IsProcessChildOf(parent, realParent, attempts + 1);
+							return IsProcessChildOf(parent, realParent, depth + 1);
 						}
 						else
 						{
