@@ -26,7 +26,7 @@ namespace PlayerAccountAuthorizationSDK
             // This client is created per service instance, and its base address comes from the
             // environment, so the relative request path depends on it.
             this.accountInfoClient = new HttpClient();
-            accountInfoClient.BaseAddress = new Uri(@GetApiUrlFromEnvironment.GetApiUrlFromEnvironmentVariables(1));
+            accountInfoClient.BaseAddress = new Uri(GetApiUrlFromEnvironment.GetApiUrlFromEnvironmentVariables(1));
         }
 
         public async Task<ApiResponse<GetAccountInfoResult>> GetAccountInfo(
@@ -52,7 +52,7 @@ namespace PlayerAccountAuthorizationSDK
             // The role header is added only for Master; the default Slave role sends no header.
             if (this.role == DbRole.Master)
             {
-                requestMessage.Headers.Add(@Constants.DbRoleHttpHeaderName, $@"{Constants.DbRoleMasterHttpHeaderValue}");
+                requestMessage.Headers.Add(Constants.DbRoleHttpHeaderName, Constants.DbRoleMasterHttpHeaderValue);
             }
 
             var response = await accountInfoClient.SendAsync(requestMessage, cancellation).ConfigureAwait(false);

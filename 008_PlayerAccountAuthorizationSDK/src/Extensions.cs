@@ -38,12 +38,12 @@ namespace PlayerAccountAuthorizationSDK
 			var type = enumValue.GetType();
 			// Enum.ToString gives the member name, so GetField finds its declaration; a combined
 			// flags value or undefined number has no such field.
-			var speciesEnumField = type.GetField(enumValue.ToString());
-			var enumMemberAttribute =
-				((EnumMemberAttribute[])speciesEnumField.GetCustomAttributes(typeof(EnumMemberAttribute), false));
+			var enumField = type.GetField(enumValue.ToString());
+			var enumMemberAttributes =
+				(EnumMemberAttribute[])enumField.GetCustomAttributes(typeof(EnumMemberAttribute), false);
 			// Falls back to the plain member name when no EnumMember attribute is present.
-			return enumMemberAttribute.Length > 0
-				? enumMemberAttribute[0].Value
+			return enumMemberAttributes.Length > 0
+				? enumMemberAttributes[0].Value
 				: enumValue.ToString();
 		}
 	}

@@ -394,8 +394,7 @@ namespace PlayerAccountAuthorizationSDK
         {
             // This never returns a null Permission, so reading Effective is direct. The result is
             // null when the permission is absent from the dictionary.
-            Permission effectivePermission = this.GetEffectivePermission(permission);
-            return effectivePermission.Effective;
+            return this.GetEffectivePermission(permission).Effective;
         }
     }
 }
