@@ -81,7 +81,7 @@ namespace AppSettingsLibrary
             {
                 var time = (TimeSpan)(object)defaultValue;    // box value type
                 // A TimeSpan is stored as Int64 ticks, e.g. 1.5 seconds is stored as 15000000.
-                return (T)(object)TimeSpan.FromTicks(GetSettingImplementation<Int64>((Int64)time.Ticks));
+                return (T)(object)TimeSpan.FromTicks(GetSettingImplementation<Int64>(time.Ticks));
             }
             
 
@@ -100,11 +100,11 @@ namespace AppSettingsLibrary
                 {
 
                     // Deserialize the value that's already been written to the registry for settingName
-                    var regKey = (string)baseRegistryKey.GetValue(settingName);
+                    var serializedValue = (string)baseRegistryKey.GetValue(settingName);
                     // A missing value returns the default without attempting to deserialize.
-                    if (regKey == null)
+                    if (serializedValue == null)
                         return defaultValue;
-                    using (var stringReader = new StringReader(regKey))
+                    using (var stringReader = new StringReader(serializedValue))
                     {
                         using (var reader = new XmlTextReader(stringReader))
                         {
