@@ -124,19 +124,19 @@ namespace CommonServices
                 if (m_bKBpsCacheInvalid || m_bCacheInvalidOverTime || HasTransactionEvents)
                 {
                     double BandwidthAccumulation = 0;
-                    long ZeroDataPosTime = DateTime.MaxValue.Ticks;
+                    long EarliestTimestamp = DateTime.MaxValue.Ticks;
                     lock (m_TransactionTimes)
                     {
                         foreach (BandwidthSample TransactionEvent in m_TransactionTimes)
                         {
                             BandwidthAccumulation += TransactionEvent.KBTransferred;
-                            if (TransactionEvent.Timestamp < ZeroDataPosTime) { ZeroDataPosTime = TransactionEvent.Timestamp; }
+                            if (TransactionEvent.Timestamp < EarliestTimestamp) { EarliestTimestamp = TransactionEvent.Timestamp; }
                         }
                     }
                     // The elapsed time is at least one tick, so a sample taken in the same tick gives
                     // a finite rate; with no samples the start stays at DateTime.MaxValue, and the
                     // result is 0.
-                    TimeSpan TempTimeSpan = new TimeSpan(Math.Max(1, DateTime.Now.Ticks - ZeroDataPosTime));
+                    TimeSpan TempTimeSpan = new TimeSpan(Math.Max(1, DateTime.Now.Ticks - EarliestTimestamp));
                     double assumedTransferTime_s = TempTimeSpan.TotalSeconds;
                     // Dividing by seconds gives KB per second, so 5 KB over 2 ms gives 2500.
                     m_CurrentBandwidth_KBps = BandwidthAccumulation / assumedTransferTime_s;
@@ -147,10 +147,10 @@ namespace CommonServices
         }
         public int GetSuggestedChunkSize()
         {
-            double BytesPerMS = CurrentBandwidth_KBps / 1000.0;
+            double KBPerMS = CurrentBandwidth_KBps / 1000.0;
             // Chunk size grows with the base-20 logarithm of the rate. For example, 400000 gives
             // 400 per ms, log20(400) = 2, and 2 * 128 = 256. Below 20 per ms it stays 128.
-            int SuggestedSize = (int)Math.Max(1, Math.Min(1024 * 1024 * 10, Math.Floor(Math.Log(BytesPerMS) / Math.Log(20.0)))) * 128;
+            int SuggestedSize = (int)Math.Max(1, Math.Min(1024 * 1024 * 10, Math.Floor(Math.Log(KBPerMS) / Math.Log(20.0)))) * 128;
             if (double.IsInfinity(BandwidthLimit_KBps))
             {
                 return Math.Min(50 * 256, SuggestedSize);
@@ -187,11 +187,11 @@ namespace CommonServices
         {
             // The constant is in milliseconds and the timestamps in ticks (100 ns), so it is
             // converted: samples older than 30 ms fall out of the window.
-            long OldTransactionOutOnTime = DateTime.Now.Ticks - k_HalfAssumedRTT_ms * TimeSpan.TicksPerMillisecond;
+            long CutoffTimestamp = DateTime.Now.Ticks - k_HalfAssumedRTT_ms * TimeSpan.TicksPerMillisecond;
             int NumberDeleted = 0;
             lock (m_TransactionTimes)
             {
-                NumberDeleted = m_TransactionTimes.RemoveAll(TransactionEvent => OldTransactionOutOnTime >= TransactionEvent.Timestamp);
+                NumberDeleted = m_TransactionTimes.RemoveAll(TransactionEvent => CutoffTimestamp >= TransactionEvent.Timestamp);
             }
             // Removing samples marks both caches stale. When nothing is removed, only the per-call
             // flag is cleared, and the over-time flag keeps its value.

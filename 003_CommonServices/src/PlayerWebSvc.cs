@@ -25,7 +25,7 @@ namespace CommonServices
             string url = _wsbaseurl + "player.php?action=get_player_programs";
             string str = wc.DownloadString(url);
 
-            Programs plist = new Programs();
+            Programs programs = new Programs();
 
             // This is only a substring test, so the word anywhere in the reply, including an error
             // message, sends it down the parse path. When it is absent the caller gets a Programs
@@ -42,15 +42,15 @@ namespace CommonServices
                 PlayerProgramData player = new JavaScriptSerializer().Deserialize<PlayerProgramData>(str);
                 // If the parsed JSON has no PlayerPrograms member, the property stays null and
                 // ToList throws ArgumentNullException.
-                plist.Items = player.PlayerPrograms.ToList<ProgramItem>();
+                programs.Items = player.PlayerPrograms.ToList<ProgramItem>();
                 // JavaScriptSerializer only fills a DateTime from the date format it writes itself
                 // or from an ISO 8601 string. Other date forms in the reply make Deserialize
                 // throw.
-                plist.OfflineExpiryDate = player.OfflineExpiryDate;
-                plist.ProgramVersion = player.ProgramVersion;
+                programs.OfflineExpiryDate = player.OfflineExpiryDate;
+                programs.ProgramVersion = player.ProgramVersion;
             }
 
-            return plist;
+            return programs;
         }
 
         public static PlaylistData GeneratePlaylistFromServer(int programID, string user, string password, out string json, int durationMins = 0)
@@ -83,8 +83,7 @@ namespace CommonServices
                 // program and template calls keep the default limit.
                 jss.MaxJsonLength = Int32.MaxValue;
 
-                PlaylistData playlist = jss.Deserialize<PlaylistData>(str);
-                return playlist;
+                return jss.Deserialize<PlaylistData>(str);
             }
             else
             {
@@ -109,9 +108,7 @@ namespace CommonServices
                 // on the reply length.
                 str = str.Substring(19, str.Length - 48);
 
-                TemplateData template = new JavaScriptSerializer().Deserialize<TemplateData>(str);
-
-                return template;
+                return new JavaScriptSerializer().Deserialize<TemplateData>(str);
             }
             else
             {
@@ -179,11 +176,11 @@ namespace CommonServices
             
             public class PlayableObjectInfo
             {
-                PlayableObject _po;
+                PlayableObject _playableObject;
                 public PlayableObject PlayableObject
                 {
-                    get { return _po; }
-                    set { _po = value; }
+                    get { return _playableObject; }
+                    set { _playableObject = value; }
                 }
             }
 
@@ -258,11 +255,11 @@ namespace CommonServices
                     set { _id = value; }
                 }
 
-                GeneratableObject _go;
+                GeneratableObject _generatableObject;
                 public GeneratableObject GeneratableObject
                 {
-                    get { return _go; }
-                    set { _go = value; }
+                    get { return _generatableObject; }
+                    set { _generatableObject = value; }
                 }
 
                 ValidationError _validation;

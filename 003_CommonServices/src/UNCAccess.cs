@@ -70,11 +70,9 @@ namespace CommonServices
         {
             //create token
             p_Token = IntPtr.Zero;
-            // LogonUser is called with raw values 9 and 3, which match
-            // LOGON32_LOGON_NEW_CREDENTIALS and LOGON32_PROVIDER_WINNT50 above; new-credentials
-            // logon keeps the local identity and uses the given account only for outbound network
-            // access, so UNC shares see the supplied user.
-            if (!LogonUser(Username, domain, Password, 9, 3, ref p_Token))
+            // A new-credentials logon keeps the local identity and uses the given account only for
+            // outbound network access, so UNC shares see the supplied user.
+            if (!LogonUser(Username, domain, Password, LOGON32_LOGON_NEW_CREDENTIALS, LOGON32_PROVIDER_WINNT50, ref p_Token))
             {
                 ReportError();
             }
@@ -134,13 +132,13 @@ namespace CommonServices
         /// <param name="bRecurseSubFolders"></param>
         private static void GetFileListing(string Path, List<string> fileFilters, ref List<FileInfo> fileListing, bool bRecurseSubFolders)
         {
-            DirectoryInfo UK = new DirectoryInfo(Path);
+            DirectoryInfo directory = new DirectoryInfo(Path);
 
-            foreach (string fileExt in fileFilters)
+            foreach (string searchPattern in fileFilters)
             {
                 // Each filter is a GetFiles search pattern such as "*.mp3"; a file matching two
                 // filters is added twice. An empty filter list yields no files.
-                fileListing.AddRange(UK.GetFiles(fileExt));
+                fileListing.AddRange(directory.GetFiles(searchPattern));
             }
 
             // while we're here, let's recurse folders as well.
@@ -148,10 +146,10 @@ namespace CommonServices
             {
                 // Recursion follows every subfolder depth-first; an unreadable folder throws and
                 // ends the whole listing.
-                DirectoryInfo[] KidsFolders = UK.GetDirectories();
-                for (int i = 0; i < KidsFolders.Length; i++)
+                DirectoryInfo[] subFolders = directory.GetDirectories();
+                for (int i = 0; i < subFolders.Length; i++)
                 {
-                    GetFileListing(KidsFolders[i].FullName, fileFilters, ref fileListing, bRecurseSubFolders);
+                    GetFileListing(subFolders[i].FullName, fileFilters, ref fileListing, bRecurseSubFolders);
                 }
             }
         }
@@ -222,11 +220,11 @@ namespace CommonServices
                 FORMAT_MESSAGE_IGNORE_INSERTS;
 
             IntPtr ptrlpSource = IntPtr.Zero;
-            IntPtr prtArguments = IntPtr.Zero;
+            IntPtr ptrArguments = IntPtr.Zero;
 
             // Format the error message referenced by the system settings.
             messageSize = FormatMessage(dwFlags, ref ptrlpSource, errorCode, 0,
-                ref lpMsgBuf, ERROR_BUFFER_SIZE, &prtArguments);
+                ref lpMsgBuf, ERROR_BUFFER_SIZE, &ptrArguments);
 
             // Zero means no message exists for this code, for example an unknown error number.
             if (messageSize == 0)

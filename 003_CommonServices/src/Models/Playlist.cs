@@ -71,7 +71,7 @@ namespace CommonServices.Models
             // "Blue.mp3,Ann".
             get
             {
-                if (this.Type == Resources.ProgramName)
+                if (this.Type == Resources.ProgramType)
                     return this.Artist;
 
                 string ext = "";
