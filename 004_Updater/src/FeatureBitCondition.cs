@@ -3,8 +3,6 @@ using System;
 
 namespace Updater
 {
-    using Updater = UpdaterCore;
-
     /// <summary>
     /// Passes only when an account is needed, account info is loaded, and the account grants the
     /// permission named by RequiredFeatureBit.
@@ -24,27 +22,27 @@ namespace Updater
             get
             {
                 // FAIL if we don't need an account for this feature bit or don't have one
-                if (!Updater.TestForAccountNeeded() || UpdaterCore.MyAccountInfo == null)
+                if (!UpdaterCore.TestForAccountNeeded() || UpdaterCore.MyAccountInfo == null)
                 {
                     return false;
                 }
 
-                Permissions RequiredFeatureBit;
+                Permissions requiredPermission;
 
                 // A null or unknown name fails TryParse and the condition fails. Matching is
                 // case-sensitive.
-                if (Enum.TryParse(this.RequiredFeatureBit, out RequiredFeatureBit))
+                if (Enum.TryParse(this.RequiredFeatureBit, out requiredPermission))
                 {
-                    bool? HasFeatureBit = UpdaterCore.MyAccountInfo.HasPermission(RequiredFeatureBit);
+                    bool? hasPermission = UpdaterCore.MyAccountInfo.HasPermission(requiredPermission);
 
                     // FAIL if we could not determine account status
-                    if (HasFeatureBit == null)
+                    if (hasPermission == null)
                     {
                         return false;
                     }
 
                     // if we made it here, return the answer for the feature bit
-                    return HasFeatureBit ?? false;
+                    return hasPermission ?? false;
                 }
 
                 // FAIL if we couldn't parse the feature bits

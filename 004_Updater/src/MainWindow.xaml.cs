@@ -83,8 +83,7 @@ namespace Updater
 	  }
 	  catch(Exception ex)
 	  {
-		Logger logger = Core.Logger;
-		logger.LogError(string.Format(ResourceStringTable.ReadString(9072), ex.Message));
+		Core.Logger.LogError(string.Format(ResourceStringTable.ReadString(9072), ex.Message));
 
 		_notifyIcon.Icon = System.Drawing.SystemIcons.Application;
 	  }
@@ -98,8 +97,7 @@ namespace Updater
 	  }
 	  catch(Exception ex)
 	  {
-		Logger logger = Core.Logger;
-		logger.LogError(string.Format(ResourceStringTable.ReadString(9214), ex.Message));
+		Core.Logger.LogError(string.Format(ResourceStringTable.ReadString(9214), ex.Message));
 	  }
 
 	  try
@@ -115,8 +113,7 @@ namespace Updater
 	  }
 	  catch(Exception ex)
 	  {
-		Logger logger = Core.Logger;
-		logger.LogError(string.Format(ResourceStringTable.ReadString(9273), ex.Message));
+		Core.Logger.LogError(string.Format(ResourceStringTable.ReadString(9273), ex.Message));
 	  }
 	}
 
@@ -141,7 +138,7 @@ namespace Updater
 	/// Wired to LocationChanged in the XAML, so the size check runs each time the window moves, not
 	/// on resize.
 	/// </summary>
-	void OnSizeChanged(object sender, EventArgs e)
+	void OnLocationChanged(object sender, EventArgs e)
 	{
 	  if(this.WindowState != WindowState.Minimized)
 	  {

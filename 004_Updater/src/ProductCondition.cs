@@ -4,7 +4,6 @@ using System.Linq;
 namespace Updater
 {
     using Product = Model.ProductManager.Product;
-    using Updater = UpdaterCore;
 
     /// <summary>
     /// Checks an installed product by GUID. TrueIfMissing decides the result when the product, its
@@ -27,7 +26,7 @@ namespace Updater
             get
             {
                 // SingleOrDefault throws if more than one installed product shares the GUID.
-                Product foundProduct = Updater.GetInstalledProducts().SingleOrDefault(p => p.ProductGUID == ProductGUID);
+                Product foundProduct = UpdaterCore.GetInstalledProducts().SingleOrDefault(p => p.ProductGUID == ProductGUID);
                 if (foundProduct == null)
                 {
                     return TrueIfMissing;

@@ -25,30 +25,30 @@ namespace Updater
             get
             {
                 // The key is opened read-only. A missing subkey fails the condition.
-                RegistryKey k = Registry.LocalMachine.OpenSubKey(SubKeyToSearch, false);
+                RegistryKey key = Registry.LocalMachine.OpenSubKey(SubKeyToSearch, false);
 
                 // Fail if we found no key to search
-                if (k == null)
+                if (key == null)
                 {
                     return false;
                 }
 
-                string[] SubKeyValues = k.GetValueNames();
+                string[] valueNames = key.GetValueNames();
 
-                for (int iValue = 0; iValue < SubKeyValues.Length; iValue += 1)
+                for (int iValue = 0; iValue < valueNames.Length; iValue += 1)
                 {
-                    string ValueToLookFor = SubKeyValues[iValue];
+                    string valueName = valueNames[iValue];
 
                     // The name must match exactly, including case.
-                    if (ValueToLookFor.Equals(ValuesToSearch))
+                    if (valueName.Equals(ValuesToSearch))
                     {
                         // Only REG_SZ data can pass. ExpandString, numeric and binary kinds never
                         // match.
-                        if (k.GetValueKind(ValueToLookFor) == RegistryValueKind.String)
+                        if (key.GetValueKind(valueName) == RegistryValueKind.String)
                         {
 
                             // Equals is ordinal and case-sensitive.
-                            if (((string)k.GetValue(ValueToLookFor)).Equals(RequiredValue))
+                            if (((string)key.GetValue(valueName)).Equals(RequiredValue))
                             {
                                 return true;
                             }

@@ -21,18 +21,17 @@ namespace Updater
         {
             get
             {
-                object key = RegistryOperations.RetrieveValue(KeyName, ValueName, null);
-                if (key == null)
+                object value = RegistryOperations.RetrieveValue(KeyName, ValueName, null);
+                if (value == null)
                 {
                     // FAIL if we don't know
                     return false;
                 }
 
-                Version requestedVersion = new Version((string)key);
+                Version registryVersion = new Version((string)value);
 
                 // True when the registry's version is at or above the minimum.
-                return (UpdaterCore.CompareVersionNumbers(requestedVersion, MinimumRequiredVersion)
-                        >= 0 ? true : false);
+                return UpdaterCore.CompareVersionNumbers(registryVersion, MinimumRequiredVersion) >= 0;
             }
         }
 

@@ -5,8 +5,6 @@ using System;
 
 namespace Updater
 {
-    using Updater = UpdaterCore;
-
     /// <summary>
     /// Passes only when every ';'-separated name in RequiredGroups is held by the account, either
     /// as a group name or as a legacy group.
@@ -26,7 +24,7 @@ namespace Updater
             get
             {
                 // FAIL if we don't need an account for these groups or don't have one
-                if (!Updater.TestForAccountNeeded() || UpdaterCore.MyAccountInfo == null)
+                if (!UpdaterCore.TestForAccountNeeded() || UpdaterCore.MyAccountInfo == null)
                 {
                     return false;
                 }

@@ -46,15 +46,15 @@ namespace Updater
         {
             get
             {
-                object key = RegistryOperations.RetrieveValue(KeyName, ValueName, Microsoft.Win32.RegistryHive.CurrentUser);
-                if (key == null)
+                object value = RegistryOperations.RetrieveValue(KeyName, ValueName, Microsoft.Win32.RegistryHive.CurrentUser);
+                if (value == null)
                 {
                     // FAIL if we don't know
                     return false;
                 }
 
                 // String == is ordinal and case-sensitive.
-                return (string)key == RequiredValue;
+                return (string)value == RequiredValue;
             }
         }
 

@@ -4,8 +4,6 @@ using ServiceContracts;
 
 namespace Updater
 {
-    using Updater = UpdaterCore;
-
     /// <summary>
     /// Passes when no account is needed. When one is needed, it passes only if account info was
     /// loaded.
@@ -25,7 +23,7 @@ namespace Updater
             get
             {
                 // SUCCEED if we don't need an account
-                if (Updater.TestForAccountNeeded() == false)
+                if (UpdaterCore.TestForAccountNeeded() == false)
                 {
                     return true;
                 }
@@ -56,7 +54,7 @@ namespace Updater
             get
             {
                 // SUCCEED if we don't need an account
-                if (Updater.TestForAccountNeeded() == false)
+                if (UpdaterCore.TestForAccountNeeded() == false)
                 {
                     return true;
                 }
